@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Gestures.Abstracts;
 using Gestures.Enums;
-using Gestures.Globals;
 using Gestures.Helpers;
 using Gestures.Models;
 using Gestures.Views;
@@ -469,14 +467,14 @@ namespace Gestures.Views
         {
             try
             {
-                pinTorvodex = ReadFile("TORVODEXPIN");
+                pinNetiptv = ReadFile(Extensions.PIN);
                 // A null read throws here and is caught, leaving the pin as an empty string.
-                pinTorvodex = pinTorvodex.Trim();
+                pinNetiptv = pinNetiptv.Trim();
             }
             catch (Exception e)
             {
                 ExceptionHandler(e);
-                pinTorvodex = "";
+                pinNetiptv = "";
             }
 
         }

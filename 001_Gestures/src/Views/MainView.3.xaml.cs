@@ -413,52 +413,7 @@ namespace Gestures.Views
                                 isSelectPinImage = false;
                                 lockImage.IsVisible = false;
                                 openLockOneTime = false;
-                                // restrictedLen = min(tabs.Count, 40). For example, 55 tabs gives
-                                // 40 and 12 tabs gives 12.
-                                if (tabs.Count <= 40)
-                                {
-                                    restrictedLen = tabs.Count;
-                                }
-                                else
-                                {
-                                    restrictedLen = 40;
-                                }
-
-                                // Cached cells beyond the limit are blanked (text, colour,
-                                // ClassId) rather than dropped, so the grids can be reused.
-                                for (int i = restrictedLen; i < cachedChannels.Count; i++)
-                                {
-                                    Grid parentStack = cachedChannels[i];
-                                    // Each cached grid must hold the BoxView at child 0 and the
-                                    // Label at child 1. The as-casts give null otherwise.
-                                    Label lblName = parentStack.Children[1] as Label;
-                                    BoxView tabSelected = parentStack.Children[0] as BoxView;
-                                    lblName.Text = string.Empty;
-                                    tabSelected.BackgroundColor = Color.Transparent;
-                                    tabSelected.ClassId = parentStack.ClassId = string.Empty;
-                                }
-
-                                for (int i = 0; i < restrictedLen; i++)
-                                {
-                                    NewChannelButton(i);
-                                }
-
-                                // Surplus cells are removed only when isNotRunTV() is true.
-                                // Otherwise they stay blank.
-                                if (isNotRunTV() && cachedChannels.Count > restrictedLen)
-                                {
-                                    RemoveChannelButton(restrictedLen, cachedChannels.Count);
-                                }
-
-                                // After the decrement, restrictedLen holds the index of the last
-                                // kept tab: 40 tabs gives 39, 12 tabs gives 11.
-                                restrictedLen--;
-
-                                if (channels.Children.Any())
-                                {
-                                    itemList.ScrollToAsync(channels.Children.First() as Grid, ScrollToPosition.MakeVisible,
-                                        false);
-                                }
+                                ArrangeChannelButtons(tabs.Count);
                             }
                             else
                             {
@@ -526,6 +481,59 @@ namespace Gestures.Views
             {
                 logWrite(err.StackTrace);
                 ExceptionHandler(err);
+            }
+        }
+
+        /// <summary>
+        /// Shows the first rows of tabs, at most 40: cached rows are reused, the rest blanked.
+        /// </summary>
+        private void ArrangeChannelButtons(int count)
+        {
+            // restrictedLen = min(count, 40). For example, 55 tabs gives
+            // 40 and 12 tabs gives 12.
+            if (count <= 40)
+            {
+                restrictedLen = count;
+            }
+            else
+            {
+                restrictedLen = 40;
+            }
+
+            // Cached cells beyond the limit are blanked (text, colour,
+            // ClassId) rather than dropped, so the grids can be reused.
+            for (int i = restrictedLen; i < cachedChannels.Count; i++)
+            {
+                Grid parentStack = cachedChannels[i];
+                // Each cached grid must hold the BoxView at child 0 and the
+                // Label at child 1. The as-casts give null otherwise.
+                Label lblName = parentStack.Children[1] as Label;
+                BoxView tabSelected = parentStack.Children[0] as BoxView;
+                lblName.Text = string.Empty;
+                tabSelected.BackgroundColor = Color.Transparent;
+                tabSelected.ClassId = parentStack.ClassId = string.Empty;
+            }
+
+            for (int i = 0; i < restrictedLen; i++)
+            {
+                NewChannelButton(i);
+            }
+
+            // Surplus cells are removed only when isNotRunTV() is true.
+            // Otherwise they stay blank.
+            if (isNotRunTV() && cachedChannels.Count > restrictedLen)
+            {
+                RemoveChannelButton(restrictedLen, cachedChannels.Count);
+            }
+
+            // After the decrement, restrictedLen holds the index of the last
+            // kept tab: 40 tabs gives 39, 12 tabs gives 11.
+            restrictedLen--;
+
+            if (channels.Children.Any())
+            {
+                itemList.ScrollToAsync(channels.Children.First() as Grid, ScrollToPosition.MakeVisible,
+                    false);
             }
         }
 

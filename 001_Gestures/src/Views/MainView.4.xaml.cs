@@ -16,7 +16,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace Gestures.Views {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class MainView : ContentPage {
 		/// <summary>
 		/// On a locked channel this opens PIN entry instead of moving. From the first row (or no

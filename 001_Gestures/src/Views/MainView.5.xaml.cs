@@ -3,19 +3,55 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using LibVLCSharp.Shared;
 using Gestures.Models;
+#if VIEWMODEL_VARIANT
 using Gestures.ViewModels;
+#endif
 using Xamarin.Essentials;
 using System.Collections.Generic;
 
 namespace Gestures.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainView : ContentPage
     {
+#if VIEWMODEL_VARIANT
         MainViewModel ViewModel;
         LibVLCSharp.Shared.LibVLC _libVLC;
         bool IsFullScreen = false;
+#endif
         bool AppOnFocus = true;
+        StackLayout topBar;
+        ScrollView menu;
+        StackLayout channels;
+        ScrollView itemList;
+        ImageButton lockImage;
+        Grid searchBar;
+        Image imgSearch;
+        LibVLCSharp.Forms.Shared.VideoView videoView;
+        BoxView videoViewTabG;
+        Label lblNotification;
+        StackLayout stackAllList;
+        ImageButton landspaceImage;
+        FFImageLoading.Forms.CachedImage cachedGifFit;
+        FFImageLoading.Forms.CachedImage cachedGifCenter;
+        Grid chNameAndDate;
+        Label lblDate;
+        Grid sliderTone;
+        Slider sliderToneVal;
+        Grid sliderVolume;
+        Slider sliderVolumeVal;
+        Grid vpController;
+        Button greenVp;
+        ImageButton playPause;
+        Button yellowVp;
+        Slider vpDuration;
+        Label lblNotificationFllScreen;
+        Label lblInfo;
+        Grid lblFncLongPress;
+        Grid lblPinScreen;
+        Entry pinNummer;
+        Image reloadImage;
+        Grid lblFncs;
+#if VIEWMODEL_VARIANT
         public MainView()
         {
            
@@ -108,6 +144,7 @@ namespace Gestures.Views
             });
 
         }
+#endif
 
         private void InitializeComponent()
         {
@@ -636,6 +673,7 @@ namespace Gestures.Views
             return label;
         }
 
+#if VIEWMODEL_VARIANT
         private void ViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "Tone")
@@ -734,6 +772,7 @@ namespace Gestures.Views
             await ViewModel.GetIxdaroEPG();
         }
 
+#endif
 
         protected override void OnDisappearing()
         {
@@ -746,6 +785,7 @@ namespace Gestures.Views
             }
         }
 
+#if VIEWMODEL_VARIANT
         private void ControlButton(string value) {
 
             
@@ -971,6 +1011,7 @@ namespace Gestures.Views
             slider.Value = slider.Value < slider.Minimum ? slider.Minimum : slider.Value - slider.Minimum;
             ViewModel.ChangeVolume((int)slider.Value);
         }
+#endif
     }
 
 

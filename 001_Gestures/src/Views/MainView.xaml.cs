@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using System.IO;
-using Database;
 using System.Threading.Tasks;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -13,15 +12,10 @@ using System.Net;
 using Newtonsoft.Json;
 using Gestures.Models;
 using Gestures.Helpers;
-using Gestures.Repositories;
 using Gestures.Enums;
 using System.Net.Http;
-using static Gestures.Helpers.MessageHelper;
-using static Gestures.Models.Message;
 using Gestures.KeyPress;
 using Rg.Plugins.Popup.Services;
-using Gestures.Util.Result;
-using Gestures.Adapters;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using Xamarin.Essentials;
@@ -60,7 +54,7 @@ namespace Gestures.Views
 
         private string lastTabName = "";
 
-        private string pinTorvodex = "";
+        private string pinNetiptv = "";
 
         public bool firstOpenFlag = false;
 

@@ -1,0 +1,12 @@
+using System;
+
+namespace Gestures.KeyPress
+{
+    /// <summary>
+    /// Carries the digit of a number key.
+    /// </summary>
+    public class KeypPressedEventArgs : EventArgs
+    {
+        public char key { get; set; }
+    }
+}
