@@ -1,10 +1,7 @@
 using Android.App;
 using Android.Content.PM;
 using Android.OS;
-using Android.Provider;
 using Android.Views;
-using Android.Widget;
-using Android.Database;
 using FFImageLoading.Forms.Platform;
 using Rg.Plugins.Popup;
 using Xamarin.Forms.Platform.Android;
@@ -133,11 +130,11 @@ namespace Gestures.Droid
         {
             
             // A long press of the centre button opens the channel list and sets longPress. The Up
-            // event that follows then skips Seek_AND_Enter, so one long press does not also
+            // event that follows then skips Enter, so one long press does not also
             // confirm.
             if (e.KeyCode == Keycode.DpadCenter && e.IsLongPress)  
             {
-                BaseKeyPress.keyPressed.Invoke(KeyList.Channel_List, e.DisplayLabel);
+                BaseKeyPress.keyPressed.Invoke(KeyList.DpadLongPress, e.DisplayLabel);
                 longPress = true;                   
             }
             else if (keyCode == Keycode.Enter || keyCode == Keycode.DpadCenter
@@ -149,7 +146,7 @@ namespace Gestures.Droid
                 if (e.Action == KeyEventActions.Up)
                 {
                     if(!longPress)
-                        BaseKeyPress.keyPressed.Invoke(KeyList.Seek_AND_Enter, e.DisplayLabel);
+                        BaseKeyPress.keyPressed.Invoke(KeyList.Enter, e.DisplayLabel);
                     longPress = false;
                 }
             }
@@ -166,75 +163,74 @@ namespace Gestures.Droid
             if (keyCode == Keycode.DpadDown && e.Action == KeyEventActions.Down)
             {
                 //DPAD_DOWN
-                BaseKeyPress.keyPressed.Invoke(KeyList.Down, e.DisplayLabel);                
+                BaseKeyPress.keyPressed.Invoke(KeyList.DownArrow, e.DisplayLabel);                
             }
-            // Right arrow sends KeyList.Left and left arrow sends KeyList.Right. Listeners depend
-            // on this swapped mapping, so a direction cannot be changed on one side only.
+            // Right arrow sends KeyList.LeftArrow and left arrow sends KeyList.RightArrow. Listeners
+            // depend on this swapped mapping, so a direction cannot be changed on one side only.
             if (keyCode == Keycode.DpadRight && e.Action == KeyEventActions.Down)
             {
                 //DPAD_RIGHT
-                BaseKeyPress.keyPressed.Invoke(KeyList.Left, e.DisplayLabel);                
+                BaseKeyPress.keyPressed.Invoke(KeyList.LeftArrow, e.DisplayLabel);                
             }
             if (keyCode == Keycode.DpadLeft && e.Action == KeyEventActions.Down)
             {
                 //DPAD_LEFT
-                BaseKeyPress.keyPressed.Invoke(KeyList.Right, e.DisplayLabel);
+                BaseKeyPress.keyPressed.Invoke(KeyList.RightArrow, e.DisplayLabel);
             }
             if (keyCode == Keycode.DpadUp && e.Action == KeyEventActions.Down)
             {
                 //DPAD_UP
-                BaseKeyPress.keyPressed.Invoke(KeyList.Up, e.DisplayLabel);
+                BaseKeyPress.keyPressed.Invoke(KeyList.UpArrow, e.DisplayLabel);
             }            
             if ((keyCode == Keycode.A || keyCode == Keycode.ProgRed) && e.Action == KeyEventActions.Down)
             {
-                BaseKeyPress.keyPressed.Invoke(KeyList.VolDn, e.DisplayLabel);
+                BaseKeyPress.keyPressed.Invoke(KeyList.A, e.DisplayLabel);
             }
             if ((keyCode == Keycode.B || keyCode == Keycode.ProgGreen) && e.Action == KeyEventActions.Down)
             {
-                BaseKeyPress.keyPressed.Invoke(KeyList.VolUP, e.DisplayLabel);
+                BaseKeyPress.keyPressed.Invoke(KeyList.B, e.DisplayLabel);
             }            
             if ((keyCode == Keycode.C || keyCode == Keycode.ProgYellow) && e.Action == KeyEventActions.Down)
             {
-                BaseKeyPress.keyPressed.Invoke(KeyList.BACKWARD, e.DisplayLabel);
+                BaseKeyPress.keyPressed.Invoke(KeyList.C, e.DisplayLabel);
             }
             if ((keyCode == Keycode.D || keyCode == Keycode.ProgBlue) && e.Action == KeyEventActions.Down)
             {
-                BaseKeyPress.keyPressed.Invoke(KeyList.FORWARD, e.DisplayLabel);
+                BaseKeyPress.keyPressed.Invoke(KeyList.D, e.DisplayLabel);
             }            
             if ((keyCode == Keycode.I || keyCode == Keycode.Info) && e.Action == KeyEventActions.Down)
             {
-                BaseKeyPress.keyPressed.Invoke(KeyList.Mute, e.DisplayLabel);
+                BaseKeyPress.keyPressed.Invoke(KeyList.I, e.DisplayLabel);
             }            
             if ((keyCode == Keycode.V || keyCode == Keycode.Guide) && e.Action == KeyEventActions.Down)
             {
-                BaseKeyPress.keyPressed.Invoke(KeyList.PAUSE, e.DisplayLabel);
+                BaseKeyPress.keyPressed.Invoke(KeyList.V, e.DisplayLabel);
             }
             if ((keyCode == Keycode.MediaPlayPause || keyCode == Keycode.ButtonA || keyCode == Keycode.P || keyCode == Keycode.Button3) && e.Action == KeyEventActions.Down)
             {
-                BaseKeyPress.keyPressed.Invoke(KeyList.PLAY, e.DisplayLabel);
+                BaseKeyPress.keyPressed.Invoke(KeyList.MediaPlayPause, e.DisplayLabel);
             }
             if ((keyCode == Keycode.ChannelUp || keyCode == Keycode.H || keyCode == Keycode.ButtonR1 || keyCode == Keycode.Button8) && e.Action == KeyEventActions.Down)
             {
-                BaseKeyPress.keyPressed.Invoke(KeyList.Power, e.DisplayLabel);
+                BaseKeyPress.keyPressed.Invoke(KeyList.ChannelUp, e.DisplayLabel);
             }
             if ((keyCode == Keycode.ChannelDown || keyCode == Keycode.N || keyCode == Keycode.ButtonL1 || keyCode == Keycode.Button7) && e.Action == KeyEventActions.Down)
             {
-                BaseKeyPress.keyPressed.Invoke(KeyList.Audio, e.DisplayLabel);
+                BaseKeyPress.keyPressed.Invoke(KeyList.ChannelDown, e.DisplayLabel);
             }
 
             // DisplayLabel is a char, so Convert.ToInt32 yields its character code and the
             // comparison is against the character '0', not the number zero. The 0 key sends
-            // Previous and every other digit sends Key_0, with the label carrying which digit it
-            // was.
+            // Zero and every other digit sends Numbers, with the label carrying which digit it was.
             if(Char.IsDigit(e.DisplayLabel) && Convert.ToInt32(e.DisplayLabel) == '0' && e.Action == KeyEventActions.Down)
             {
                 //Numbers
-                BaseKeyPress.keyPressed.Invoke(KeyList.Previous, e.DisplayLabel);
+                BaseKeyPress.keyPressed.Invoke(KeyList.Zero, e.DisplayLabel);
             }
             else if (Char.IsDigit(e.DisplayLabel) && e.Action == KeyEventActions.Down)
             {
                 //Numbers
-                BaseKeyPress.keyPressed.Invoke(KeyList.Key_0, e.DisplayLabel);
+                BaseKeyPress.keyPressed.Invoke(KeyList.Numbers, e.DisplayLabel);
             }            
         }
 

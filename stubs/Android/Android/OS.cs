@@ -1,0 +1,29 @@
+// Stand-in for Android.OS.Bundle and PowerManager with its wake locks (Mono.Android).
+using System;
+
+namespace Android.OS
+{
+    public class Bundle
+    {
+    }
+
+    [Flags]
+    public enum WakeLockFlags
+    {
+        ScreenDim = 6
+    }
+
+    public class PowerManager
+    {
+        public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock();
+
+        public class WakeLock
+        {
+            public bool IsHeld { get; private set; }
+
+            public void Acquire() => IsHeld = true;
+
+            public void Release() => IsHeld = false;
+        }
+    }
+}
