@@ -20,17 +20,17 @@
 //   wait N              N seconds pass
 //
 // Output: once at start and after each command, when the app has settled and every running
-// animation has advanced 1 s (after wait N: N s), the screen; animations then run to their end
-// before the next command:
+// animation has advanced 1 s (each command takes 1 s of the device's time; wait N: N s), the screen:
 //   --- screen ---
-//   orientation: landscape|portrait  fullscreen-video: yes|no
+//   orientation: landscape|portrait  fullscreen-video: yes|no  volume: N/MAX  brightness: B
 //   the page's visible elements (IsVisible up to the page, opacity > 0, centre on the screen and in
 //   its ScrollViews' visible part), one line per top (8 px apart at most; the items of a tab/row
 //   grid, a Grid whose first child is a BoxView, at the grid's top), left to right separated by
-//   two spaces: label text (one line each line of it), [BUTTON TEXT], <entry: TEXT> (password:
+//   two spaces: label text (one line each line of it), [BUTTON TEXT], [image.png] for an image
+//   button, <slider: VALUE>, <entry: TEXT> (password:
 //   one * a character; " focused" before the ">" when focused), (file.png) for an image in a
 //   tab/row grid, *TEXT* for the labels of a highlighted tab/row grid (its BoxView coloured)
-//   video: MRL|none playing|paused|stopped|opening|buffering|ended|error    the VideoView's player
+//   video: MRL|none playing|paused|stopped|opening|buffering|ended|error [POSITION 0..1]
 //   popup:                              each open popup, bottom first, then its lines as above
 //   alert: TITLE | MESSAGE | answered BUTTON      each alert shown since the last screen (it is
 //                                       answered with Accept, or Cancel when there is none)
@@ -135,7 +135,6 @@ namespace Gestures.Device
                 line = line.Trim();
                 if (line.Length == 0 || line.StartsWith("#"))
                     continue;
-                FinishAnimations();
                 var words = line.Split(' ', 2);
                 if (words[0] == "wait")
                     Step(() => Wait(double.Parse(words[1])), 0);
@@ -290,18 +289,9 @@ namespace Gestures.Device
             }
             Settle();
             string text = null;
-            Loop.Invoke(() => text = Screen.Render(activity.IsFinishing));
+            Loop.Invoke(() => text = Screen.Render(activity));
             Console.Write(text);
             Console.Out.Flush();
-        }
-
-        static void FinishAnimations()
-        {
-            for (int i = 0; i < 20 && Headless.Ticker.Running; i++)
-            {
-                Loop.Invoke(() => Headless.Ticker.Finish());
-                Settle();
-            }
         }
 
         static void WaitDrained()

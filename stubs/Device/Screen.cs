@@ -24,14 +24,16 @@ namespace Gestures.Device
             public bool Touchable;
         }
 
-        public static string Render(bool closed)
+        public static string Render(Android.App.Activity activity)
         {
+            var audio = (Android.Media.AudioManager)activity.GetSystemService(Android.Content.Context.AudioService);
+            var music = Android.Media.Stream.Music;
             var page = Headless.Page;
             var video = page?.Descendants().OfType<VideoView>().FirstOrDefault();
             var screen = Headless.Screen.Bounds;
             bool full = video != null && Items(page).Any(i => i.View == video) && Covers(Bounds(video), screen);
             var text = new StringBuilder("--- screen ---\n");
-            text.Append($"orientation: {(Headless.Screen.Portrait ? "portrait" : "landscape")}  fullscreen-video: {(full ? "yes" : "no")}\n");
+            text.Append($"orientation: {(Headless.Screen.Portrait ? "portrait" : "landscape")}  fullscreen-video: {(full ? "yes" : "no")}  volume: {audio.GetStreamVolume(music)}/{audio.GetStreamMaxVolume(music)}  brightness: {activity.Window.Attributes.ScreenBrightness:0.##}\n");
             Lines(page, text);
             text.Append("video: " + Video(video?.MediaPlayer) + "\n");
             foreach (var popup in PopupNavigation.PopupStack)
@@ -48,7 +50,7 @@ namespace Gestures.Device
                     text.Append($"crash: {e.GetType().Name}: {OneLine(e.Message)}\n");
                 Headless.Loop.Crashes.Clear();
             }
-            if (closed)
+            if (activity.IsFinishing)
                 text.Append("app: closed\n");
             return text.Append("--- end ---\n").ToString();
         }
@@ -71,7 +73,7 @@ namespace Gestures.Device
                 default: state = "stopped"; break;
             }
             using (var media = player.Media)
-                return (media?.Mrl ?? "none") + " " + state;
+                return (media?.Mrl ?? "none") + " " + state + (state == "playing" || state == "paused" ? $" {player.Position:0.00}" : "");
         }
 
         static bool Covers(Rectangle r, Rectangle screen) =>
@@ -130,6 +132,12 @@ namespace Gestures.Device
                         break;
                     case Button button:
                         item.Lines.Add("[" + button.Text + "]");
+                        break;
+                    case ImageButton imageButton:
+                        item.Lines.Add("[" + (imageButton.Source as FileImageSource)?.File + "]");
+                        break;
+                    case Slider slider:
+                        item.Lines.Add($"<slider: {slider.Value:0.##}>");
                         break;
                     case Entry entry:
                         var shown = entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text;

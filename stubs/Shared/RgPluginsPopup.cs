@@ -22,6 +22,9 @@ namespace Rg.Plugins.Popup.Services
         internal static readonly List<PopupPage> Stack = new List<PopupPage>();
 
         public static IReadOnlyList<PopupPage> PopupStack => Stack;
+
+        /// <summary>The platform's part of a push: it shows the popup before its Appearing.</summary>
+        public static System.Action<PopupPage> Showing;
     }
 }
 
@@ -33,6 +36,7 @@ namespace Rg.Plugins.Popup.Extensions
         {
             page.Parent = Application.Current;
             PopupNavigation.Stack.Add(page);
+            PopupNavigation.Showing?.Invoke(page);
             page.SendAppearing();
             return Task.CompletedTask;
         }

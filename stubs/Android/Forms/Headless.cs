@@ -3,6 +3,7 @@
 // answered, alerts shown and answered. The device stand-in drives and reads it.
 using System.Collections.Generic;
 using System.Linq;
+using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms.Internals;
 using ScreenOrientation = Android.Content.PM.ScreenOrientation;
@@ -16,6 +17,7 @@ namespace Xamarin.Forms.Platform.Android
         static Headless()
         {
             Loop.Idle = OnIdle;
+            PopupNavigation.Showing = ShowPopup;
         }
 
         public static MainLoop Loop { get; } = new MainLoop();
@@ -58,16 +60,16 @@ namespace Xamarin.Forms.Platform.Android
             });
         }
 
+        static void ShowPopup(PopupPage popup)
+        {
+            popups.Add(popup);
+            Enable(popup);
+            popup.Layout(Screen.Bounds);
+        }
+
         static void OnIdle()
         {
-            var stack = PopupNavigation.PopupStack;
-            popups.RemoveAll(p => !stack.Contains(p));
-            foreach (var popup in stack.Where(p => !popups.Contains(p)).ToList())
-            {
-                popups.Add(popup);
-                Enable(popup);
-                popup.Layout(Screen.Bounds);
-            }
+            popups.RemoveAll(p => !PopupNavigation.PopupStack.Contains(p));
 
             bool portrait = HeldPortrait;
             if (CanTurn && Activity != null && Activity.RequestedOrientation != ScreenOrientation.Unspecified)
