@@ -16,12 +16,15 @@ namespace Gestures.Tests
     {
         readonly Process process;
 
+        readonly bool ownData;
+
         public string Data { get; }
 
         public string Screen { get; private set; }
 
         public DeviceSession(string data = null, bool phone = false, string proxy = null)
         {
+            ownData = data == null;
             Data = data ?? Directory.CreateTempSubdirectory("gestures-test-").FullName;
             var dir = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "Gestures.sln")))
@@ -94,6 +97,8 @@ namespace Gestures.Tests
             if (!process.WaitForExit(30000))
                 process.Kill(true);
             process.Dispose();
+            if (ownData)
+                Directory.Delete(Data, true);
         }
     }
 }
