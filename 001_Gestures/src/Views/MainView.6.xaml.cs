@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using Gestures.Helpers;
 using Gestures.Models;
+using LibVLCSharp.Shared;
 using Xamarin.Forms;
 
 namespace Gestures.Views
@@ -304,7 +305,7 @@ namespace Gestures.Views
         }
 
         /// <summary>
-        /// Streams lastPlayUrl again, a few times at most, while it has not started playing.
+        /// Streams lastPlayUrl again, a few times at most, while it is still opening or failed.
         /// </summary>
         void Retry()
         {
@@ -312,7 +313,8 @@ namespace Gestures.Views
             _timeoutCounter = 0;
             _timeoutTimer = new Timer(state => Device.BeginInvokeOnMainThread(() =>
             {
-                if ((_mediaPlayer != null && _mediaPlayer.IsPlaying) || ++_timeoutCounter > 3)
+                var state = _mediaPlayer?.State;
+                if ((state != VLCState.Opening && state != VLCState.Buffering && state != VLCState.Error) || ++_timeoutCounter > 3)
                 {
                     _timeoutTimer?.Dispose();
                     return;
