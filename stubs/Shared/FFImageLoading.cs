@@ -7,12 +7,9 @@ using Xamarin.Forms;
 
 namespace FFImageLoading.Forms
 {
+    /// <summary>Xamarin.Forms' Image already has SetIsLoading.</summary>
     public class CachedImage : Image
     {
-        public void SetIsLoading(bool isLoading)
-        {
-            ((IImageController)this).SetIsLoading(isLoading);
-        }
     }
 
     public class ImageSourceConverter : TypeConverter
