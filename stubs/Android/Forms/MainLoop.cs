@@ -143,14 +143,10 @@ namespace Xamarin.Forms.Platform.Android
     /// <summary>The animation clock: advanced only when the device says so.</summary>
     public sealed class ManualTicker : Internals.Ticker
     {
-        public bool Running { get; private set; }
+        protected override void EnableTimer() { }
 
-        protected override void EnableTimer() => Running = true;
-
-        protected override void DisableTimer() => Running = false;
+        protected override void DisableTimer() { }
 
         public void Advance(int milliseconds) => SendSignals(milliseconds);
-
-        public void Finish() => SendFinish();
     }
 }
