@@ -41,14 +41,8 @@ namespace Gestures.Views
             try
             {
                 Grid grid = sender as Grid;
-                if (lastTopFocusedGrid != null && lastTopFocusedGrid != grid)
-                {
-                    (lastTopFocusedGrid.Children[0] as BoxView).BackgroundColor = Color.Transparent;
-                    (lastTopFocusedGrid.Children[1] as Label).TextColor = Color.White;
-                }
-                (grid.Children[0] as BoxView).BackgroundColor = Color.WhiteSmoke;
+                Highlight(lastTopFocusedGrid, grid);
                 Label label = grid.Children[1] as Label;
-                label.TextColor = Color.Gray;
                 lastTopFocusedGrid = grid;
                 titleIndex = topBar.Children.IndexOf(grid);
                 lastTabName = label.Text;
@@ -72,6 +66,21 @@ namespace Gestures.Views
             {
                 ExceptionHandler(err);
             }
+        }
+
+        /// <summary>
+        /// Highlights a tab or row grid (BoxView, Label) as SetDataToUI does the first tab, and
+        /// clears the one highlighted before.
+        /// </summary>
+        static void Highlight(Grid previous, Grid grid)
+        {
+            if (previous != null && previous != grid)
+            {
+                (previous.Children[0] as BoxView).BackgroundColor = Color.Transparent;
+                (previous.Children[1] as Label).TextColor = Color.White;
+            }
+            (grid.Children[0] as BoxView).BackgroundColor = Color.WhiteSmoke;
+            (grid.Children[1] as Label).TextColor = Color.Gray;
         }
 
         /// <summary>
@@ -140,13 +149,7 @@ namespace Gestures.Views
             try
             {
                 Grid grid = sender as Grid;
-                if (lastFocusedItemGrid != null && lastFocusedItemGrid != grid)
-                {
-                    (lastFocusedItemGrid.Children[0] as BoxView).BackgroundColor = Color.Transparent;
-                    (lastFocusedItemGrid.Children[1] as Label).TextColor = Color.White;
-                }
-                (grid.Children[0] as BoxView).BackgroundColor = Color.WhiteSmoke;
-                (grid.Children[1] as Label).TextColor = Color.Gray;
+                Highlight(lastFocusedItemGrid, grid);
                 lastFocusedItemGrid = grid;
                 gridIndex = channels.Children.IndexOf(grid);
                 if (e == null)
