@@ -55,11 +55,12 @@ namespace Gestures.Tests
         {
             var data = "#EXTM3U\r\n#EXTINF:-1,Early\r\nhttp://v.test/0\r\n#EXTINF:-1,*** Sports ***\r\nhttp://v.test/h\r\n" +
                        "#EXTINF:-1,Match A\r\nhttp://v.test/a\r\n";
-            var models = data.ToChannels(Link, null);
-
-            Assert.Contains(models, m => m.Name == "Early" && m.Title == "Live" && m.Link == "http://v.test/0");
-            Assert.Contains(models, m => m.Name == "Sports" && m.Title == "Sports");
-            Assert.Contains(models, m => m.Name == "Match A" && m.Title == "Sports" && m.Link == "http://v.test/a");
+            foreach (var models in new[] { data.ToChannels(Link, null), data.Replace("\r", "").ToChannels(Link, null) })
+            {
+                Assert.Contains(models, m => m.Name == "Early" && m.Title == "Live" && m.Link == "http://v.test/0");
+                Assert.Contains(models, m => m.Name == "Sports" && m.Title == "Sports");
+                Assert.Contains(models, m => m.Name == "Match A" && m.Title == "Sports" && m.Link == "http://v.test/a");
+            }
         }
 
         [Fact]

@@ -104,7 +104,8 @@ namespace Gestures.Tests
             using var d = new DeviceSession();
             Assert.Contains("\nSeries 1\n*Series 2*  (star.png)\n", d.Send("DpadRight", "DpadDown", "ProgGreen"));
             Assert.Contains("\"Name\":\"Series 2\"", d.DataFile("FAVORITE0"));
-            Assert.Contains("*FAVORITE*  (star.png)\nSeries 2  (star.png)\n", d.Send("DpadLeft"));
+            Assert.Contains("\n*Sport 1*\n[logo.png]\n", d.Send("DpadRight"));
+            Assert.Contains("*FAVORITE*  (star.png)\nSeries 2  (star.png)\n", d.Send("DpadLeft", "DpadLeft"));
             Assert.Contains("*FAVORITE*  Series", d.Send("DpadDown", "ProgGreen"));
             Assert.DoesNotContain("Series 2", d.Screen);
             Assert.DoesNotContain("Series 2", d.DataFile("FAVORITE0"));
@@ -116,23 +117,24 @@ namespace Gestures.Tests
             var data = Directory.CreateTempSubdirectory("gestures-test-").FullName;
             using (var d = new DeviceSession(data))
             {
-                d.Send("DpadRight", "DpadRight", "DpadRight");
+                d.Send("DpadRight");
                 Assert.Contains("<entry:  focused>", d.Send("ProgYellow"));
                 Assert.Contains("alert: Pin Error |", d.Send("type 123", "done"));
                 d.Send("ProgYellow", "type 1234");
-                Assert.Equal("[\"Live\"]", d.DataFile("LOCKED0"));
+                Assert.Equal("[\"Series\"]", d.DataFile("LOCKED0"));
                 Assert.Equal("1234", d.DataFile("NETIPTVPIN"));
-                Assert.Contains("*Live*  Movie  Radio\n[locked.png]\n", d.Send("DpadRight"));
-                Assert.DoesNotContain("Live 1", d.Screen);
+                Assert.Contains("*Series*  Sport  Live  Movie  Radio\n[locked.png]\n[logo.png]\n", d.Send("DpadRight"));
                 Assert.Contains("<entry:  focused>", d.Send("DpadUp"));
                 Assert.Contains("alert: Wrong Pin |", d.Send("type 9999"));
-                Assert.Contains("\nLive 1\nLive 2\n", d.Send("DpadUp", "type 1234"));
+                d.Send("DpadRight", "ProgYellow", "type 1234");
+                Assert.Equal("[\"Series\",\"Sport\"]", d.DataFile("LOCKED0"));
+                Assert.Contains("\nSeries 1\nSeries 2\n", d.Send("DpadDown", "type 1234"));
             }
             using (var d = new DeviceSession(data))
             {
                 d.Send("1", "DpadRight", "ProgYellow");
                 Assert.Contains("alert: Wrong Pin |", d.Send("type 5555"));
-                Assert.Equal("[\"Live\"]", d.DataFile("LOCKED0"));
+                Assert.Equal("[\"Series\",\"Sport\"]", d.DataFile("LOCKED0"));
             }
         }
 

@@ -98,9 +98,8 @@ namespace Gestures
                     if (matchLine.Length == 0)
                         continue;
 
-                    // The last character is dropped to remove the '\r' left by CRLF line endings.
-                    // With bare '\n' endings, the final URL character is lost instead.
-                    channelModel.Link = matchLine.Value.Substring(0, matchLine.Length - 1);
+                    // The '\r' left by CRLF line endings is dropped; bare '\n' endings leave none.
+                    channelModel.Link = matchLine.Value.TrimEnd('\r');
                     channelModel.TabName = channelModel.Title;
 
 

@@ -403,14 +403,15 @@ namespace Gestures.Views
                     logWrite("pinNummer entered");
                     var accept = false;
                     // With isSelectPinImage set, a correct PIN unlocks the full channel list.
-                    // Without it, the PIN toggles the lock on lastTabName.
+                    // Without it, the PIN toggles the lock on lastTabName. The flag holds for
+                    // this entry only, right PIN or wrong.
                     if (isSelectPinImage)
                     {
+                        isSelectPinImage = false;
                         if (!string.IsNullOrEmpty(pinNetiptv))
                         {
                             if (pinNetiptv.Equals(pinNummer.Text))
                             {
-                                isSelectPinImage = false;
                                 lockImage.IsVisible = false;
                                 openLockOneTime = false;
                                 ArrangeChannelButtons(tabs.Count);
@@ -500,16 +501,18 @@ namespace Gestures.Views
                 restrictedLen = 40;
             }
 
-            // Cached cells beyond the limit are blanked (text, colour,
+            // Cached cells beyond the limit are blanked (text, colour, star,
             // ClassId) rather than dropped, so the grids can be reused.
             for (int i = restrictedLen; i < cachedChannels.Count; i++)
             {
                 Grid parentStack = cachedChannels[i];
-                // Each cached grid must hold the BoxView at child 0 and the
-                // Label at child 1. The as-casts give null otherwise.
+                // Each cached grid must hold the BoxView at child 0, the
+                // Label at child 1 and the star Image at child 2. The
+                // as-casts give null otherwise.
                 Label lblName = parentStack.Children[1] as Label;
                 BoxView tabSelected = parentStack.Children[0] as BoxView;
                 lblName.Text = string.Empty;
+                (parentStack.Children[2] as Image).Source = null;
                 tabSelected.BackgroundColor = Color.Transparent;
                 tabSelected.ClassId = parentStack.ClassId = string.Empty;
             }
