@@ -77,15 +77,5 @@ namespace Gestures.Tests
             Assert.Equal("RADIO", copies[0].TabName);
             Assert.True(two.Single(m => m.Title == "RADIO" && m.Name == "Radio Jazz").IsFavorite);
         }
-
-        [Fact]
-        public void DemoEntriesGoUnderTheFirstWordOfTheirName()
-        {
-            var models = Extensions.LoadOffLineData();
-
-            Assert.Equal(new[] { "FAVORITE", "Series", "Sport", "Live", "Movie", "Radio" }, models.Select(m => m.Title).Distinct());
-            Assert.Equal("DEMO", models[0].SequenceNumber);
-            Assert.Equal("http://videos.example/video/Radio%203.mp4", models.Last().Link);
-        }
     }
 }

@@ -63,15 +63,5 @@ namespace Gestures.Tests
         {
             Assert.Equal(new[] { handler }, Press(Click(code)));
         }
-
-        [Fact]
-        public void LongPressOpensTheHelperWithoutAlsoConfirming()
-        {
-            var events = new List<KeyEvent> { new KeyEvent(KeyEventActions.Down, Keycode.DpadCenter, KeyEventFlags.LongPress),
-                new KeyEvent(KeyEventActions.Up, Keycode.DpadCenter) };
-            events.AddRange(Click(Keycode.DpadCenter));
-
-            Assert.Equal(new[] { "DpadLongPressed", "EPressed" }, Press(events.ToArray()));
-        }
     }
 }

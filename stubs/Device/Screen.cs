@@ -144,7 +144,7 @@ namespace Gestures.Device
                         item.Lines.Add("<entry: " + shown + (entry.IsFocused ? " focused" : "") + ">");
                         break;
                     case Image image when rowTop != null:
-                        var source = image.Source is FileImageSource file ? file.File : (image.Source as UriImageSource)?.Uri?.ToString();
+                        var source = (image.Source as FileImageSource)?.File;
                         if (!string.IsNullOrEmpty(source))
                             item.Lines.Add("(" + source + ")");
                         break;

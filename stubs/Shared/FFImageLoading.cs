@@ -18,8 +18,6 @@ namespace FFImageLoading.Forms
 
         public override object ConvertFromInvariantString(string value)
         {
-            if (value == null || !value.StartsWith(ResourceScheme, StringComparison.Ordinal))
-                return value == null ? null : ImageSource.FromFile(value);
             var name = value.Substring(ResourceScheme.Length);
             var assembly = AppDomain.CurrentDomain.GetAssemblies()
                 .FirstOrDefault(a => !a.IsDynamic && a.GetManifestResourceNames().Contains(name));

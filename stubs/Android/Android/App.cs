@@ -23,10 +23,7 @@ namespace Android.App
     {
         public IntentFilterAttribute(string[] actions)
         {
-            Actions = actions;
         }
-
-        public string[] Actions { get; }
 
         public bool AutoVerify { get; set; }
 

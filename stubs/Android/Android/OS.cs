@@ -19,11 +19,7 @@ namespace Android.OS
 
         public class WakeLock
         {
-            public bool IsHeld { get; private set; }
-
-            public void Acquire() => IsHeld = true;
-
-            public void Release() => IsHeld = false;
+            public void Acquire() { }
         }
     }
 }

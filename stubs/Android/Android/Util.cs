@@ -6,7 +6,5 @@ namespace Android.Util
     public static class Log
     {
         public static void Info(string tag, string msg) => Console.Error.WriteLine($"I/{tag}: {msg}");
-
-        public static void Debug(string tag, string msg) => Console.Error.WriteLine($"D/{tag}: {msg}");
     }
 }

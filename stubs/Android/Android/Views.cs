@@ -29,7 +29,6 @@ namespace Android.Views
     [Flags]
     public enum StatusBarVisibility
     {
-        Visible = 0
     }
 
     public class WindowManagerLayoutParams

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms.Internals;
@@ -56,47 +54,24 @@ namespace Xamarin.Forms
         public Assembly[] GetAssemblies() =>
             AppDomain.CurrentDomain.GetAssemblies().Append(activityAssembly).Distinct().ToArray();
 
-        public string GetHash(string input) =>
-            string.Concat(SHA256.HashData(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
+        public string GetHash(string input) => throw new NotSupportedException();
 
-        public string GetMD5Hash(string input) =>
-            string.Concat(MD5.HashData(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
+        public string GetMD5Hash(string input) => throw new NotSupportedException();
 
-        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)
-        {
-            switch (size)
-            {
-                case NamedSize.Micro: return 10;
-                case NamedSize.Medium: return 17;
-                case NamedSize.Large: return 22;
-                case NamedSize.Body: return 16;
-                case NamedSize.Caption: return 12;
-                case NamedSize.Header: return 96;
-                case NamedSize.Title: return 24;
-                case NamedSize.Subtitle: return 16;
-                default: return 14;
-            }
-        }
+        /// <summary>Every call asks for NamedSize.Default.</summary>
+        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => 14;
 
-        public Color GetNamedColor(string name) => Color.Default;
+        public Color GetNamedColor(string name) => throw new NotSupportedException();
 
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException();
 
         public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
 
-        public void OpenUriAction(Uri uri) { }
+        public void OpenUriAction(Uri uri) => throw new NotSupportedException();
 
-        public void StartTimer(TimeSpan interval, Func<bool> callback)
-        {
-            void Tick()
-            {
-                if (callback())
-                    Headless.Loop.PostDelayed(interval, Tick);
-            }
-            Headless.Loop.PostDelayed(interval, Tick);
-        }
+        public void StartTimer(TimeSpan interval, Func<bool> callback) => throw new NotSupportedException();
 
-        public void QuitApplication() => Headless.Activity?.Quit();
+        public void QuitApplication() => throw new NotSupportedException();
 
         /// <summary>Text measured plainly: 0.6 × font size a character, 1.2 × font size a line.</summary>
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)

@@ -1,9 +1,5 @@
 // Stand-in for Xamarin.Forms.Platform.Android.FormsAppCompatActivity: loads the application and
 // tells it the activity's life cycle (start, sleep, resume) as the Forms Android platform does.
-using System.Linq;
-using Rg.Plugins.Popup.Extensions;
-using Rg.Plugins.Popup.Services;
-
 namespace Xamarin.Forms.Platform.Android
 {
     public class FormsAppCompatActivity : global::Android.App.Activity
@@ -65,12 +61,8 @@ namespace Xamarin.Forms.Platform.Android
 
         public override void OnBackPressed()
         {
-            if (PopupNavigation.PopupStack.Any())
-                application.MainPage.Navigation.PopPopupAsync();
-            else if (application?.MainPage?.SendBackButtonPressed() != true)
+            if (application?.MainPage?.SendBackButtonPressed() != true)
                 base.OnBackPressed();
         }
-
-        internal void Quit() => base.OnBackPressed();
     }
 }

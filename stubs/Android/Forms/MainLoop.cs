@@ -1,10 +1,8 @@
 // Stand-in for Android's main looper as the Xamarin.Forms Android platform uses it: one thread that
-// runs all of the app's work in order, delayed work (timers), and a SynchronizationContext posting
-// onto it, so that `await` resumes there. Counts outstanding async void operations.
+// runs all of the app's work in order, and a SynchronizationContext posting onto it, so that `await`
+// resumes there. Counts outstanding async void operations.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Linq;
 using System.Threading;
 
 namespace Xamarin.Forms.Platform.Android
@@ -13,8 +11,6 @@ namespace Xamarin.Forms.Platform.Android
     {
         readonly object gate = new object();
         readonly Queue<Action> queue = new Queue<Action>();
-        readonly List<(long Due, Action Action)> delayed = new List<(long, Action)>();
-        readonly Stopwatch clock = Stopwatch.StartNew();
         readonly Thread thread;
         bool busy;
         int operations;
@@ -54,15 +50,6 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        public void PostDelayed(TimeSpan delay, Action action)
-        {
-            lock (gate)
-            {
-                delayed.Add((clock.ElapsedMilliseconds + (long)delay.TotalMilliseconds, action));
-                Monitor.PulseAll(gate);
-            }
-        }
-
         /// <summary>Runs the action on the loop and waits for it.</summary>
         public void Invoke(Action action)
         {
@@ -84,13 +71,9 @@ namespace Xamarin.Forms.Platform.Android
 
         public override void Post(SendOrPostCallback d, object state) => Post(() => d(state));
 
-        public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
-
         public override void OperationStarted() => Interlocked.Increment(ref operations);
 
         public override void OperationCompleted() => Interlocked.Decrement(ref operations);
-
-        public override SynchronizationContext CreateCopy() => this;
 
         void Run()
         {
@@ -100,23 +83,11 @@ namespace Xamarin.Forms.Platform.Android
                 Action next;
                 lock (gate)
                 {
-                    while (true)
-                    {
-                        long now = clock.ElapsedMilliseconds;
-                        foreach (var item in delayed.Where(d => d.Due <= now).OrderBy(d => d.Due).ToList())
-                        {
-                            delayed.Remove(item);
-                            queue.Enqueue(item.Action);
-                        }
-                        if (queue.Count > 0)
-                        {
-                            next = queue.Dequeue();
-                            busy = true;
-                            break;
-                        }
-                        busy = false;
-                        Monitor.Wait(gate, delayed.Count == 0 ? -1 : (int)(delayed.Min(d => d.Due) - now));
-                    }
+                    busy = false;
+                    while (queue.Count == 0)
+                        Monitor.Wait(gate);
+                    next = queue.Dequeue();
+                    busy = true;
                 }
                 Execute(next);
                 bool empty;
