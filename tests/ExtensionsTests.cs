@@ -28,12 +28,13 @@ namespace Gestures.Tests
         {
             var data = "#EXTM3U\n#EXTINF:-1 tvg-name=\"News, One\" group-title=\"News\",ignored\nhttp://v.test/1\n" +
                        "#EXTINF:-1 group-title=\"Kids\",Cartoons\nhttp://v.test/2\n";
-            var models = data.ToChannels(Link, null);
-
-            var fav = models[0];
-            Assert.Equal((Extensions.FAV, Link), (fav.Title, fav.SequenceNumber));
-            Assert.Contains(models, m => m.Name == "News, One" && m.Title == "News" && m.Link == "http://v.test/1");
-            Assert.Contains(models, m => m.Name == "Cartoons" && m.TabName == "Kids" && m.Link == "http://v.test/2");
+            foreach (var models in new[] { data.ToChannels(Link, null), data.Replace("\n", "\r\n").ToChannels(Link, null) })
+            {
+                var fav = models[0];
+                Assert.Equal((Extensions.FAV, Link), (fav.Title, fav.SequenceNumber));
+                Assert.Contains(models, m => m.Name == "News, One" && m.Title == "News" && m.Link == "http://v.test/1");
+                Assert.Contains(models, m => m.Name == "Cartoons" && m.TabName == "Kids" && m.Link == "http://v.test/2");
+            }
         }
 
         [Fact]
@@ -54,13 +55,20 @@ namespace Gestures.Tests
         public void HeaderRowsNameTheCategoryOfTheRowsBelow()
         {
             var data = "#EXTM3U\r\n#EXTINF:-1,Early\r\nhttp://v.test/0\r\n#EXTINF:-1,*** Sports ***\r\nhttp://v.test/h\r\n" +
-                       "#EXTINF:-1,Match A\r\nhttp://v.test/a\r\n";
+                       "#EXTINF:-1,Match A\r\nhttp://v.test/a\r\n#EXTINF:-1,Sky-Sports-News\r\nhttp://v.test/s\r\n";
             foreach (var models in new[] { data.ToChannels(Link, null), data.Replace("\r", "").ToChannels(Link, null) })
             {
                 Assert.Contains(models, m => m.Name == "Early" && m.Title == "Live" && m.Link == "http://v.test/0");
                 Assert.Contains(models, m => m.Name == "Sports" && m.Title == "Sports");
                 Assert.Contains(models, m => m.Name == "Match A" && m.Title == "Sports" && m.Link == "http://v.test/a");
+                Assert.Contains(models, m => m.Name == "Sky-Sports-News" && m.Title == "Sports" && m.Link == "http://v.test/s");
             }
+        }
+
+        [Fact]
+        public void OfflineDemoLinksEndWithTheirLine()
+        {
+            Assert.All(Extensions.LoadOffLineData(), m => Assert.Matches("^http://\\S+$", m.Link));
         }
 
         [Fact]

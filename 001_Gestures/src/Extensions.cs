@@ -55,9 +55,9 @@ namespace Gestures
 
             var favouriteModel = getFavModel(favList);
 
-            // AsParallel inside foreach still enumerates results one by one on this thread, so
-            // adding to models here is sequential. Entries keep their playlist order only as far
-            // as the parallel query preserves it.
+            // With no operator after it, AsParallel inside foreach enumerates the list itself, one
+            // by one on this thread, so adding to models here is sequential and keeps the playlist
+            // order that the category headers rely on.
             foreach (var line in lines.AsParallel())
             {
                 try
@@ -91,7 +91,7 @@ namespace Gestures
                         channelModel.Title = channelModel.Name = string.IsNullOrEmpty(categoryName) ? "Live" : categoryName;
                         matchLine = Regex.Match(line, "-1,.*\\n");
                         if (matchLine.Length > 0)
-                            channelModel.Name = matchLine.Value.Substring(countEqualities / 2 + 3, matchLine.Length - (countEqualities + 4)).Trim();
+                            channelModel.Name = matchLine.Value.Substring(3, matchLine.Length - 3).Trim();
                     }
 
                     matchLine = Regex.Match(line, "http.*");
@@ -291,9 +291,9 @@ namespace Gestures
                         channelModel.Title = matchLine.Value.Substring(13, matchLine.Length - 13 - 1);
                     }
 
-                    // Splitting uses Environment.NewLine. parted[1] must be the URL line; if it is
-                    // missing, the exception is swallowed and the chunk is skipped.
-                    var parted = line.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+                    // Splitting takes CRLF, LF and CR line endings. parted[1] must be the URL line;
+                    // if it is missing, the exception is swallowed and the chunk is skipped.
+                    var parted = line.Split(new[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
                     // The part of the first line up to the end of the last matched attribute is
                     // cut away. The comma search below then only sees text after the attributes,
                     // so commas inside attribute values are ignored. If tvg-name is absent, the
@@ -332,7 +332,8 @@ namespace Gestures
             var country = matchLine.Value.Substring(3, matchLine.Length - 3).Trim().Split(new[] { ' ' }).First().Trim();
 
             matchLine = Regex.Match(item, "http.*");
-            var link = matchLine.Value.Substring(0, matchLine.Length - 0);
+            // ".*" stops before '\n' but keeps the '\r' of CRLF line endings, which is dropped.
+            var link = matchLine.Value.TrimEnd('\r');
 
 
             return  Tuple.Create(country,channel,link);

@@ -450,7 +450,7 @@ namespace Gestures.Views
                         if (accept)
                         {
                             // A tab already in lockTab is unlocked by removing it, and any other
-                            // tab is locked by adding it.
+                            // tab is locked by adding it, to a new list if there is none yet.
                             if (lockTab != null &&
                                 lockTab.Contains(lastTabName))
                             {
@@ -458,6 +458,8 @@ namespace Gestures.Views
                             }
                             else
                             {
+                                if (lockTab == null)
+                                    lockTab = new List<string>();
                                 lockTab.Add(lastTabName);
                             }
 

@@ -60,7 +60,7 @@ namespace Gestures.Views {
 
 		/// <summary>
 		/// Returns false once buttons from restrictedLen to the end exist. Returns true (the caller
-		/// aborts) when isNotRunTV() is false or 300 or more buttons would be needed.
+		/// aborts) when isNotRunTV() is true or 300 or more buttons would be needed.
 		/// </summary>
 		bool createAllChannelButton () {
 			if(!isNotRunTV() && tabs.Count - restrictedLen < 300) {
@@ -213,7 +213,7 @@ namespace Gestures.Views {
 		}
 		void KeyListener_BlueAllList_DPressed(object sender, EventArgs e) {
 			if(stackAllList.Opacity > 0) {
-				stackAllList.InputTransparent = false;
+				stackAllList.InputTransparent = true;
 				stackAllList.Opacity = 0;
 			} else {
 				stackAllList.Opacity = 1;
@@ -427,9 +427,9 @@ namespace Gestures.Views {
 		void KeyListener_NumPressed(object sender, EventArgs e) {
 		
 			try {
-				// This compares characters, so digit order matches number order. For example, key
-				// '3' with three links is accepted and selects linkListIndex 2.
-				if (char.Parse(links.Length.ToString()) >= (e as KeypPressedEventArgs).key) {
+				// The key's digit is compared with the number of links. For example, key '3' with
+				// three links is accepted and selects linkListIndex 2.
+				if (links.Length >= char.GetNumericValue((e as KeypPressedEventArgs).key)) {
 					int selectedIndex = (int)char.GetNumericValue((e as KeypPressedEventArgs).key);
 					linkListIndex = selectedIndex - 1;
 					reloadImage.IsVisible = true;
@@ -553,8 +553,8 @@ namespace Gestures.Views {
 				if (isDebug) {
 					logWrite(ex.StackTrace);
 				} else {
-					MailMessage msg = new MailMessage();
-					SmtpClient smtpServer = new SmtpClient("smtp.gmail.com");
+					using MailMessage msg = new MailMessage();
+					using SmtpClient smtpServer = new SmtpClient("smtp.gmail.com");
 
 					msg.From = new MailAddress("error.reports@mail.example");
 					msg.To.Add("error.reports@mail.example");

@@ -707,9 +707,10 @@ namespace Gestures.Views
         {
             try
             {
-                // A fresh LibVLC and MediaPlayer are built on every service change. The earlier
-                // instances are not disposed here. Any failure is swallowed, so the old picture or
-                // a blank view stays.
+                // A fresh LibVLC and MediaPlayer are built on every service change, once the
+                // earlier instances are disposed. A failure goes to ExceptionHandler.
+                videoView.MediaPlayer?.Dispose();
+                _libVLC?.Dispose();
                 _libVLC = new LibVLCSharp.Shared.LibVLC();
                 videoView.MediaPlayer = new LibVLCSharp.Shared.MediaPlayer(_libVLC);
                 // The Media can be disposed right after Play because the player keeps its own
@@ -722,7 +723,7 @@ namespace Gestures.Views
             }
             catch (Exception ex)
             {
-                System.Diagnostics.Debug.WriteLine("skipped");
+                ExceptionHandler(ex);
             }
 
         }
@@ -839,6 +840,8 @@ namespace Gestures.Views
             // The indexer needs the key to exist. For example, value "A" looks up "rcbA", and a
             // missing key throws from a tap handler.
             var service = ViewModel.ServiceList[btn_id];
+            videoView.MediaPlayer?.Dispose();
+            _libVLC?.Dispose();
             _libVLC = new LibVLCSharp.Shared.LibVLC();
             videoView.MediaPlayer = new LibVLCSharp.Shared.MediaPlayer(_libVLC);
             using (var media = new Media(_libVLC, service.Uri, FromType.FromLocation))
@@ -922,7 +925,7 @@ namespace Gestures.Views
                     DataState.ShowStatusBarAsync(true);
                     videoView.ScaleTo(1, 500);
                     videoView.TranslateTo(0, 0, 500);
-                    landspaceImage.IsVisible = false;
+                    landspaceImage.IsVisible = true;
                 }
                 // The flag flips only after the animations have been started. A second double tap
                 // during the 500 ms animation reverses them.

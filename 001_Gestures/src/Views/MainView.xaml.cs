@@ -435,7 +435,9 @@ namespace Gestures.Views
                 mainKeyListener.NumPressed -= KeyListener_NumPressed;
                 mainKeyListener.DpadLongPressed -= MainKeyListener_DpadLongPressed;
                 mainKeyListener = null;
+                pinNummer.TextChanged -= pinNummer_TextChanged;
             }
+            pinNummer.Completed -= pinNummer_Completed;
         }
 
         void ItemList_Scrolled(object sender, ScrolledEventArgs e)
@@ -516,10 +518,10 @@ namespace Gestures.Views
                 _mediaPlayer = new MediaPlayer(_media);
                 videoView.MediaPlayer = _mediaPlayer;
 
-                // A link matching this pattern anywhere is treated as a film: the seek slider is
-                // reset and enabled and the controls are shown. Anything else counts as live, with
-                // the controls hidden.
-                if (Regex.IsMatch(link.Trim(), ".mp4|.mkv"))
+                // A link ending in .mp4 or .mkv is treated as a film: the seek slider is reset and
+                // enabled and the controls are shown. Anything else counts as live, with the
+                // controls hidden.
+                if (Regex.IsMatch(link.Trim(), @"\.(mp4|mkv)$"))
                 {
                     vpDuration.Value = 0;
                     isMovie = true;
@@ -554,7 +556,9 @@ namespace Gestures.Views
         {
             try
             {
-                _mediaPlayer.Buffering += _mediaPlayer_Buffering;
+                // LibVLC raises Buffering on its own thread; the handler changes views, so it runs
+                // on the main thread.
+                _mediaPlayer.Buffering += (s, e) => Device.BeginInvokeOnMainThread(() => _mediaPlayer_Buffering(s, e));
                 videoView.MediaPlayer.Play();
             }
             catch (Exception exc)
