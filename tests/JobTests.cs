@@ -64,10 +64,13 @@ namespace Gestures.Tests
             Assert.Equal(Videos + "Live%201.ts paused", d.Video);
             d.Send("MediaPlayPause");
             Assert.Equal(Videos + "Live%201.ts playing", d.Video);
+            Assert.Contains("volume: 12/15  brightness: -1  wake-locks: 1", d.Send("VolumeUp"));
             d.Send("home");
             Assert.Equal(Videos + "Live%201.ts stopped", d.Video);
+            Assert.Contains("wake-locks: 0", d.Screen);
             d.Send("return");
             Assert.Equal(Videos + "Live%201.ts playing", d.Video);
+            Assert.Contains("wake-locks: 1", d.Screen);
 
             d.Send("DpadRight", "Enter", "home");
             Assert.Equal(Videos + "Cinema%201.mp4 paused", d.Video);

@@ -28,6 +28,7 @@ namespace Gestures.Droid
         private bool longPress;
         private List<int> connected_devices = new List<int>();
         private int current_device_id = -1;
+        private PowerManager.WakeLock wakeLock;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -42,11 +43,11 @@ namespace Gestures.Droid
             LibVLCSharpFormsRenderer.Init();
 
             // KeepScreenOn plus a wake lock keeps the display from sleeping during playback. The
-            // lock is acquired once and is never released in this activity.
+            // lock is released when the activity stops and acquired again when it restarts.
             Window.SetFlags(WindowManagerFlags.KeepScreenOn, WindowManagerFlags.KeepScreenOn);
             var powerManager = (PowerManager)GetSystemService(PowerService);
 
-            var wakeLock = powerManager.NewWakeLock(
+            wakeLock = powerManager.NewWakeLock(
                 WakeLockFlags.ScreenDim, "videoLock");
             wakeLock.Acquire();
 
@@ -95,12 +96,12 @@ namespace Gestures.Droid
                 base.OnBackPressed();
             }           
         }       
-        // On TV every key event counts as handled and never reaches the base dispatcher. That
-        // covers both Down and Up events and keys with no mapping. Any key the system should still
-        // handle has to be passed on in _ManageKeyPress.
+        // On TV every key event but the volume keys counts as handled and never reaches the base
+        // dispatcher. That covers both Down and Up events and keys with no mapping. The volume keys
+        // go on to the system, which sets the volume.
         public override bool DispatchKeyEvent(KeyEvent e)
         {
-            if (IsRunTV()) {
+            if (IsRunTV() && e.KeyCode != Keycode.VolumeUp && e.KeyCode != Keycode.VolumeDown && e.KeyCode != Keycode.VolumeMute) {
                 _ManageKeyPress(e.KeyCode, e);
             }
             else {
@@ -252,7 +253,14 @@ namespace Gestures.Droid
             // The player is force-stopped only when getPlayMedia is false. The same check in
             // OnResume then chooses between Continue and PlayStreamAgain.
             StopVideo();
+            wakeLock.Release();
             base.OnStop();
+        }
+
+        protected override void OnRestart()
+        {
+            wakeLock.Acquire();
+            base.OnRestart();
         }
 
         public void StopVideo()

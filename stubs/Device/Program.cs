@@ -16,13 +16,13 @@
 //   slide IMAGE VALUE   sets the value of the slider whose thumb image is IMAGE (e.g. volume.png 70)
 //   rotate portrait|landscape   turns the phone (its screen follows unless the activity's
 //                       RequestedOrientation fixes it; a TV's screen stays landscape)
-//   home                the home key (pause, stop);   return: back to the app (start, resume)
+//   home                the home key (pause, stop);   return: back to the app (restart, start, resume)
 //   wait N              N seconds pass
 //
 // Output: once at start and after each command, when the app has settled and every running
 // animation has advanced 1 s (each command takes 1 s of the device's time; wait N: N s), the screen:
 //   --- screen ---
-//   orientation: landscape|portrait  fullscreen-video: yes|no  volume: N/MAX  brightness: B
+//   orientation: landscape|portrait  fullscreen-video: yes|no  volume: N/MAX  brightness: B  wake-locks: N
 //   the page's visible elements (IsVisible up to the page, opacity > 0, centre on the screen and in
 //   its ScrollViews' visible part), one line per top (8 px apart at most; the items of a tab/row
 //   grid, a Grid whose first child is a BoxView, at the grid's top), left to right separated by
@@ -60,6 +60,8 @@ namespace Gestures.Device
         static MainLoop Loop => Headless.Loop;
 
         static Activity activity;
+
+        static bool stopped;
 
         [DllImport("libc")]
         static extern int setenv(string name, string value, int overwrite);
@@ -143,11 +145,12 @@ namespace Gestures.Device
                 if (activity.IsFinishing)
                     break;
             }
-            Loop.Invoke(() =>
-            {
-                activity.PerformPause();
-                activity.PerformStop();
-            });
+            if (!stopped)
+                Loop.Invoke(() =>
+                {
+                    activity.PerformPause();
+                    activity.PerformStop();
+                });
             Settle();
             return 0;
         }
@@ -192,13 +195,16 @@ namespace Gestures.Device
                         activity.PerformPause();
                         activity.PerformStop();
                     });
+                    stopped = true;
                     break;
                 case "return":
                     Loop.Invoke(() =>
                     {
+                        activity.PerformRestart();
                         activity.PerformStart();
                         activity.PerformResume();
                     });
+                    stopped = false;
                     break;
                 default:
                     Key(verb, KeyEventFlags.None);
@@ -216,7 +222,13 @@ namespace Gestures.Device
                 Console.Error.WriteLine("unknown command or key: " + name);
                 return;
             }
-            Loop.Invoke(() => activity.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, code, flags)));
+            Loop.Invoke(() =>
+            {
+                // Android's own handling of an unhandled volume key: the music stream a step up or down.
+                var audio = (Android.Media.AudioManager)activity.GetSystemService(Android.Content.Context.AudioService);
+                if (!activity.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, code, flags)) && (code == Keycode.VolumeUp || code == Keycode.VolumeDown))
+                    audio.SetStreamVolume(Android.Media.Stream.Music, audio.GetStreamVolume(Android.Media.Stream.Music) + (code == Keycode.VolumeUp ? 1 : -1), 0);
+            });
             WaitDrained();
             Loop.Invoke(() =>
             {

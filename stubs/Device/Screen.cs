@@ -27,13 +27,14 @@ namespace Gestures.Device
         public static string Render(Android.App.Activity activity)
         {
             var audio = (Android.Media.AudioManager)activity.GetSystemService(Android.Content.Context.AudioService);
+            var power = (Android.OS.PowerManager)activity.GetSystemService(Android.Content.Context.PowerService);
             var music = Android.Media.Stream.Music;
             var page = Headless.Page;
             var video = page?.Descendants().OfType<VideoView>().FirstOrDefault();
             var screen = Headless.Screen.Bounds;
             bool full = video != null && Items(page).Any(i => i.View == video) && Covers(Bounds(video), screen);
             var text = new StringBuilder("--- screen ---\n");
-            text.Append($"orientation: {(Headless.Screen.Portrait ? "portrait" : "landscape")}  fullscreen-video: {(full ? "yes" : "no")}  volume: {audio.GetStreamVolume(music)}/{audio.GetStreamMaxVolume(music)}  brightness: {activity.Window.Attributes.ScreenBrightness:0.##}\n");
+            text.Append($"orientation: {(Headless.Screen.Portrait ? "portrait" : "landscape")}  fullscreen-video: {(full ? "yes" : "no")}  volume: {audio.GetStreamVolume(music)}/{audio.GetStreamMaxVolume(music)}  brightness: {activity.Window.Attributes.ScreenBrightness:0.##}  wake-locks: {power.Held}\n");
             Lines(page, text);
             text.Append("video: " + Video(video?.MediaPlayer) + "\n");
             foreach (var popup in PopupNavigation.PopupStack)

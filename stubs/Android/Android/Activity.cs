@@ -40,6 +40,8 @@ namespace Android.App
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
 
+        protected virtual void OnRestart() { }
+
         protected virtual void OnStart() { }
 
         protected virtual void OnResume() { }
@@ -59,6 +61,8 @@ namespace Android.App
         }
 
         public void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
+
+        public void PerformRestart() => OnRestart();
 
         public void PerformStart() => OnStart();
 

@@ -6,12 +6,12 @@ namespace Android.Views
     {
         Back = 4,
         Num0 = 7, Num1 = 8, Num2 = 9, Num3 = 10, Num4 = 11, Num5 = 12, Num6 = 13, Num7 = 14, Num8 = 15, Num9 = 16,
-        DpadUp = 19, DpadDown = 20, DpadLeft = 21, DpadRight = 22, DpadCenter = 23,
+        DpadUp = 19, DpadDown = 20, DpadLeft = 21, DpadRight = 22, DpadCenter = 23, VolumeUp = 24, VolumeDown = 25,
         A = 29, B = 30, C = 31, D = 32, H = 36, I = 37, N = 42, P = 44, V = 50,
         Enter = 66,
         MediaPlayPause = 85,
         ButtonA = 96, ButtonB = 97, ButtonL1 = 102, ButtonR1 = 103, ButtonSelect = 109,
-        NumpadEnter = 160,
+        NumpadEnter = 160, VolumeMute = 164,
         Info = 165, ChannelUp = 166, ChannelDown = 167, Guide = 172,
         ProgRed = 183, ProgGreen = 184, ProgYellow = 185, ProgBlue = 186,
         Button2 = 189, Button3 = 190, Button7 = 194, Button8 = 195, Button9 = 196, Button10 = 197
