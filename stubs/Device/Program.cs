@@ -225,9 +225,11 @@ namespace Gestures.Device
             Loop.Invoke(() =>
             {
                 // Android's own handling of an unhandled volume key: the music stream a step up or down.
-                var audio = (Android.Media.AudioManager)activity.GetSystemService(Android.Content.Context.AudioService);
                 if (!activity.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, code, flags)) && (code == Keycode.VolumeUp || code == Keycode.VolumeDown))
+                {
+                    var audio = (Android.Media.AudioManager)activity.GetSystemService(Android.Content.Context.AudioService);
                     audio.SetStreamVolume(Android.Media.Stream.Music, audio.GetStreamVolume(Android.Media.Stream.Music) + (code == Keycode.VolumeUp ? 1 : -1), 0);
+                }
             });
             WaitDrained();
             Loop.Invoke(() =>
