@@ -24,7 +24,7 @@ namespace Gestures.Droid
     [IntentFilter(new[] { Android.Content.Intent.ActionMain }, AutoVerify = true, Categories = new[] { "android.intent.category.LEANBACK_LAUNCHER" })]
     public class MainActivity : FormsAppCompatActivity
     {
-        String Platform;
+        String Idiom;
         private bool longPress;
         private List<int> connected_devices = new List<int>();
         private int current_device_id = -1;
@@ -65,7 +65,7 @@ namespace Gestures.Droid
             uiOptions |= (int)SystemUiFlags.LightNavigationBar;
 
             Window.DecorView.SystemUiVisibility = (StatusBarVisibility)uiOptions;
-            Platform = DeviceInfo.Idiom.ToString();
+            Idiom = DeviceInfo.Idiom.ToString();
             Window.AddFlags(WindowManagerFlags.Fullscreen);
             Window.ClearFlags(WindowManagerFlags.ForceNotFullscreen);
             // Forms.Init must run before LoadApplication. App.View is used later by the back, key
@@ -110,13 +110,13 @@ namespace Gestures.Droid
             return true;
         }
 
-        // Platform is null until OnCreate sets it, and Equals would throw on null. The catch
+        // Idiom is null until OnCreate sets it, and Equals would throw on null. The catch
         // treats that case as not-a-TV, so key events go through the normal path.
         private bool IsRunTV()
         {
             try
             {
-                if (Platform.Equals("TV"))
+                if (Idiom.Equals("TV"))
                 {
                     return true;
                 }

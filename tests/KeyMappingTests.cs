@@ -14,7 +14,7 @@ namespace Gestures.Tests
         static List<string> Press(params KeyEvent[] events)
         {
             var activity = new MainActivity();
-            typeof(MainActivity).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(activity, "TV");
+            typeof(MainActivity).GetField("Idiom", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(activity, "TV");
             var raised = new List<string>();
             var listener = new MainKeyListener();
             foreach (var ev in typeof(MainKeyListener).GetEvents())

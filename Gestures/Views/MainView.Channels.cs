@@ -12,7 +12,7 @@ namespace Gestures.Views
     public partial class MainView : ContentPage
     {
         #region Properties
-        private new string Platform;
+        private string Idiom;
 
         private bool isPlayMedia;
 
@@ -24,7 +24,7 @@ namespace Gestures.Views
         #region Methods
         public bool isNotRunTV()
         {
-            return Platform != "TV";
+            return Idiom != "TV";
         }
 
         public bool isRunAndroid()
@@ -331,8 +331,8 @@ namespace Gestures.Views
         {
             GeneralHelper.GetEventTracker().SendEvent("app_start", new Dictionary<string, string>
             {
-                { "platform", System.ToString() },
-                { "idiom", Platform }
+                { "platform", DevicePlatform.ToString() },
+                { "idiom", Idiom }
             });
         }
         #endregion

@@ -110,7 +110,7 @@ namespace Gestures.Views
 
         public const double opacitySlider = 0.5;
 
-        public static DevicePlatform System;
+        public static DevicePlatform DevicePlatform;
 
         public bool IsLandspace { get; set; } = false;
 
@@ -150,20 +150,18 @@ namespace Gestures.Views
                     logWrite("volume : " + volume.ToString());
                 }
 
-                // The static System field hides the System namespace inside this class, which is
-                // why file paths elsewhere use global::System.IO.
-                System = DeviceInfo.Platform;
-                logWrite("platform : " + System.ToString());
+                DevicePlatform = DeviceInfo.Platform;
+                logWrite("platform : " + DevicePlatform.ToString());
 
-                Platform = DeviceInfo.Idiom.ToString();
-                logWrite("idiom  : " + Platform.ToString());
+                Idiom = DeviceInfo.Idiom.ToString();
+                logWrite("idiom  : " + Idiom);
                 ReloadData();
                 isRunAndroid();
                 itemList.Scrolled += ItemList_Scrolled;
                 BindKeyButtons();
                 SetCurrentOnFncHelper();
                 GoogleProcess();
-                GeneralHelper.GetEventTracker().OpenApp(System.ToString());
+                GeneralHelper.GetEventTracker().OpenApp(DevicePlatform.ToString());
                 // The address check runs only on Android.
                 if (isRunAndroid())
                 {
@@ -336,7 +334,7 @@ namespace Gestures.Views
             {
                 string documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
                 logWrite("Write file path :" + documentsPath);
-                string filePath = global::System.IO.Path.Combine(documentsPath, fileName);
+                string filePath = Path.Combine(documentsPath, fileName);
                 logWrite("Write file filePath :" + filePath);
                 logWrite("Write file writeData :" + writeData);
                 // append is false, so each write replaces the whole file.
@@ -360,7 +358,7 @@ namespace Gestures.Views
             {
                 string documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
                 logWrite("Read file path :" + documentsPath);
-                string filePath = global::System.IO.Path.Combine(documentsPath, fileName);
+                string filePath = Path.Combine(documentsPath, fileName);
                 logWrite("Read file filePath :" + filePath);
                 string result = "";
                 using (StreamReader streamReader = new StreamReader(filePath))
