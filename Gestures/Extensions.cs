@@ -8,7 +8,7 @@ namespace Gestures
 {
     public static class Extensions
     {
-        public const string DIEZ = "#EXTINF";
+        public const string EXTINF = "#EXTINF";
         public const string FAV = "FAVORITE";
         public const string LOCK = "LOCKED";
         public const string PIN = "NETIPTVPIN";
@@ -47,7 +47,7 @@ namespace Gestures
             IList<ChannelModel> models = new List<ChannelModel>();
             // Splitting on "#EXTINF" leaves each chunk starting with ":-1,..." and holding that
             // entry's URL line. The text before the first entry becomes its own chunk.
-            List<string> lines = data.Split(new[] { DIEZ }, StringSplitOptions.None).ToList();
+            List<string> lines = data.Split(new[] { EXTINF }, StringSplitOptions.None).ToList();
             string categoryName = string.Empty;
             // The result always starts with a single FAVORITE placeholder entry. This means the
             // favourites tab exists even when nothing is marked.
@@ -195,7 +195,7 @@ namespace Gestures
             if (data == ERR_MSG)
                 return null;
             IList<ChannelModel> models = new List<ChannelModel>();
-            List<string> lines = data.Split(new[] { DIEZ }, StringSplitOptions.None).ToList();
+            List<string> lines = data.Split(new[] { EXTINF }, StringSplitOptions.None).ToList();
             // Demo data never marks favourites; only the placeholder FAVORITE entry is added.
             models = addFavorite("DEMO");
             foreach (var line in lines.AsParallel())
@@ -204,11 +204,11 @@ namespace Gestures
                     continue;
                 ChannelModel channelModel = new ChannelModel();
                 var tuple = DemoGetCategoryChannelLink(line);
-                var country = tuple.Item1;
+                var category = tuple.Item1;
                 var channel = tuple.Item2;
                 var link = tuple.Item3;
                 channelModel.Name = channel;
-                channelModel.Title = country;
+                channelModel.Title = category;
                 channelModel.Link = link;
                 channelModel.TabName = channelModel.Title;
                 if (!string.IsNullOrEmpty(channelModel.Name) && !string.IsNullOrEmpty(channelModel.Link))
@@ -222,7 +222,7 @@ namespace Gestures
                 return null;
 
             IList<ChannelModel> models = new List<ChannelModel>();
-            List<string> lines = data.Split(new[] { DIEZ }, StringSplitOptions.None).ToList();
+            List<string> lines = data.Split(new[] { EXTINF }, StringSplitOptions.None).ToList();
 
             var favouriteModel = getFavModel(favList);
 
@@ -236,11 +236,11 @@ namespace Gestures
                         continue;
                     ChannelModel channelModel = new ChannelModel();
                     var tuple = NormalGetCategoryChannelLink(line);
-                    var country = tuple.Item1;
+                    var category = tuple.Item1;
                     var channel = tuple.Item2;
                     var channelLink = tuple.Item3;
                     channelModel.Name = channel;
-                    channelModel.Title = country;
+                    channelModel.Title = category;
                     channelModel.Link = channelLink;
                     channelModel.TabName = channelModel.Title;
 
@@ -265,7 +265,7 @@ namespace Gestures
                 return null;
 
             IList<ChannelModel> models = new List<ChannelModel>();
-            List<string> lines = data.Split(new[] { DIEZ }, StringSplitOptions.None).ToList();
+            List<string> lines = data.Split(new[] { EXTINF }, StringSplitOptions.None).ToList();
             models = addFavorite(link);
             var favouriteModel = getFavModel(favList);
 
@@ -329,14 +329,14 @@ namespace Gestures
             // The leading "-1," is skipped and Trim removes the trailing "\r\n".
             var channel = matchLine.Value.Substring(3, matchLine.Length - 3).Trim();
             // The tab is the first word of the name, so "Radio 2" is placed under "Radio".
-            var country = matchLine.Value.Substring(3, matchLine.Length - 3).Trim().Split(new[] { ' ' }).First().Trim();
+            var category = matchLine.Value.Substring(3, matchLine.Length - 3).Trim().Split(new[] { ' ' }).First().Trim();
 
             matchLine = Regex.Match(item, "http.*");
             // ".*" stops before '\n' but keeps the '\r' of CRLF line endings, which is dropped.
             var link = matchLine.Value.TrimEnd('\r');
 
 
-            return  Tuple.Create(country,channel,link);
+            return  Tuple.Create(category,channel,link);
         }
 
         private static Tuple<string,string,string> NormalGetCategoryChannelLink(string item) 

@@ -46,7 +46,7 @@ namespace Gestures.Views
                 lastTopFocusedGrid = grid;
                 titleIndex = topBar.Children.IndexOf(grid);
                 lastTabName = label.Text;
-                tabs = AllChannels[lastTabName];
+                tabChannels = AllChannels[lastTabName];
                 menu.ScrollToAsync(grid, ScrollToPosition.MakeVisible, false);
 
                 bool locked = lockTab.Contains(lastTabName);
@@ -55,7 +55,7 @@ namespace Gestures.Views
                 {
                     openLockOneTime = true;
                 }
-                ArrangeChannelButtons(locked ? 0 : tabs.Count);
+                ArrangeChannelButtons(locked ? 0 : tabChannels.Count);
                 gridIndex = 0;
                 if (!locked && channels.Children.Any())
                 {
@@ -84,12 +84,12 @@ namespace Gestures.Views
         }
 
         /// <summary>
-        /// Shows row i of tabs, reusing its cached grid: BoxView, Label (the name, also its
+        /// Shows row i of tabChannels, reusing its cached grid: BoxView, Label (the name, also its
         /// ClassId), Image (the favourite star); the grid's ClassId is the link.
         /// </summary>
         void NewChannelButton(int i)
         {
-            if (tabs == null || i < 0 || i >= tabs.Count)
+            if (tabChannels == null || i < 0 || i >= tabChannels.Count)
             {
                 return;
             }
@@ -124,7 +124,7 @@ namespace Gestures.Views
                 channels.Children.Add(grid);
                 cachedChannels.Add(grid);
             }
-            ChannelModel channel = tabs[i];
+            ChannelModel channel = tabChannels[i];
             Label label = grid.Children[1] as Label;
             label.Text = label.ClassId = channel.Name;
             grid.ClassId = channel.Link;
@@ -268,7 +268,7 @@ namespace Gestures.Views
                 return;
             }
 
-            if (gridIndex >= tabs.Count - 1)
+            if (gridIndex >= tabChannels.Count - 1)
             {
                 gridIndex = 0;
             }

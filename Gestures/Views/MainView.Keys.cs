@@ -35,9 +35,9 @@ namespace Gestures.Views {
 				if (createAllChannelButton()) {
 					return;
 				}
-				gridIndex = tabs.Count - 1;
+				gridIndex = tabChannels.Count - 1;
 
-				// This wraps to tabs.Count - 1, so it relies on every tab having a child in
+				// This wraps to tabChannels.Count - 1, so it relies on every row having a child in
 				// channels, which createAllChannelButton has just ensured.
 				itemList.ScrollToAsync(channels.Children[gridIndex] as Grid, ScrollToPosition.Start, false);
 				chGrid = channels.Children[gridIndex] as Grid;
@@ -63,8 +63,8 @@ namespace Gestures.Views {
 		/// aborts) when isNotRunTV() is true or 300 or more buttons would be needed.
 		/// </summary>
 		bool createAllChannelButton () {
-			if(!isNotRunTV() && tabs.Count - restrictedLen < 300) {
-				for (int i = restrictedLen; i < tabs.Count; i++) {
+			if(!isNotRunTV() && tabChannels.Count - restrictedLen < 300) {
+				for (int i = restrictedLen; i < tabChannels.Count; i++) {
 					NewChannelButton(i);
 				}
 				return false;
@@ -241,28 +241,28 @@ namespace Gestures.Views {
 					// its link.
 					string channelName = lastFocusedItemGrid.Children[1].ClassId;
 					// In the FAVORITE tab the copy is removed from favourites and the flag is
-					// cleared on the channel in its source tab (normalChannel.TabName).
+					// cleared on the channel in its source tab (favChannel.TabName).
 					if ("FAVORITE".Equals(lastTabName)) {
 							
 						if (channelName.Equals("FAVORITE")) {
 							return;
 						}
-						var normalChannel = AllChannels[lastTabName].Find(p => p.Name == channelName);
+						var favChannel = AllChannels[lastTabName].Find(p => p.Name == channelName);
 
-						AllChannels[lastTabName].Remove(normalChannel);
+						AllChannels[lastTabName].Remove(favChannel);
 
-						var favChannel = AllChannels[normalChannel.TabName].Find(p => p.Name == channelName);
+						var normalChannel = AllChannels[favChannel.TabName].Find(p => p.Name == channelName);
 						var favChannels = AllChannels["FAVORITE"];
-						if (favChannel.IsFavorite) {
-							favChannel.IsFavorite = false;
+						if (normalChannel.IsFavorite) {
+							normalChannel.IsFavorite = false;
 							(lastFocusedItemGrid.Children[2] as Image).Source = null;
 						} else {
-							favChannel.IsFavorite = true;
+							normalChannel.IsFavorite = true;
 							ChannelModel newChannel = new ChannelModel {
 								Name = channelName,
 								Title = "FAVORITE",
 								Link = lastFocusedItemGrid.ClassId,
-								TabName = normalChannel.TabName,
+								TabName = favChannel.TabName,
 								IsFavorite = true
 							};
 							favChannels.Add(newChannel);
@@ -278,20 +278,20 @@ namespace Gestures.Views {
 
 						// In the other tabs the flag on the channel is flipped, and a FAVORITE
 						// copy is added or removed to match.
-						var channels = AllChannels[lastTabName].Find(p => p.Name == channelName);
+						var channel = AllChannels[lastTabName].Find(p => p.Name == channelName);
 						var favChannels = AllChannels["FAVORITE"];
-						if (channels.IsFavorite) {
-							channels.IsFavorite = false;
+						if (channel.IsFavorite) {
+							channel.IsFavorite = false;
 							(lastFocusedItemGrid.Children[2] as Image).Source = null;
 							var favChannel = AllChannels["FAVORITE"].Find(p => p.Name == channelName);
 							favChannels.Remove(favChannel);
 						}else {
-							channels.IsFavorite = true;
+							channel.IsFavorite = true;
 							ChannelModel newChannel = new ChannelModel {
 								Name = channelName,
 								Title = "FAVORITE",
 								Link = lastFocusedItemGrid.ClassId,
-								TabName = channels.TabName,
+								TabName = channel.TabName,
 								IsFavorite = true
 							};
 							favChannels.Add(newChannel);

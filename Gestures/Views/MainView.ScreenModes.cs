@@ -414,7 +414,7 @@ namespace Gestures.Views
                             {
                                 lockImage.IsVisible = false;
                                 openLockOneTime = false;
-                                ArrangeChannelButtons(tabs.Count);
+                                ArrangeChannelButtons(tabChannels.Count);
                             }
                             else
                             {
@@ -488,12 +488,12 @@ namespace Gestures.Views
         }
 
         /// <summary>
-        /// Shows the first rows of tabs, at most 40: cached rows are reused, the rest blanked.
+        /// Shows the first rows of tabChannels, at most 40: cached rows are reused, the rest blanked.
         /// </summary>
         private void ArrangeChannelButtons(int count)
         {
-            // restrictedLen = min(count, 40). For example, 55 tabs gives
-            // 40 and 12 tabs gives 12.
+            // restrictedLen = min(count, 40). For example, 55 channels gives
+            // 40 and 12 channels gives 12.
             if (count <= 40)
             {
                 restrictedLen = count;
@@ -532,7 +532,7 @@ namespace Gestures.Views
             }
 
             // After the decrement, restrictedLen holds the index of the last
-            // kept tab: 40 tabs gives 39, 12 tabs gives 11.
+            // kept row: 40 channels gives 39, 12 channels gives 11.
             restrictedLen--;
 
             if (channels.Children.Any())

@@ -64,7 +64,7 @@ namespace Gestures.Views
 
         private IList<ChannelModel> channelModels { get; set; }
 
-        private IList<ChannelModel> tabs { get; set; }
+        private IList<ChannelModel> tabChannels { get; set; }
 
         private int functionsHelperIndex;
 
