@@ -197,7 +197,7 @@ namespace Gestures.Views {
 					lblInfo.FadeTo(1, 5000, Easing.Linear).ContinueWith(x => lblInfo.FadeTo(0, 5000, Easing.Linear));
 					HideSearchBar();
 				} else {
-					if (lastTabName.Equals("FAVORITE")) {
+					if (lastTabName.Equals(Extensions.FAV)) {
 						return;
 					}
 
@@ -242,9 +242,9 @@ namespace Gestures.Views {
 					string channelName = lastFocusedItemGrid.Children[1].ClassId;
 					// In the FAVORITE tab the copy is removed from favourites and the flag is
 					// cleared on the channel in its source tab (favChannel.TabName).
-					if ("FAVORITE".Equals(lastTabName)) {
+					if (Extensions.FAV.Equals(lastTabName)) {
 							
-						if (channelName.Equals("FAVORITE")) {
+						if (channelName.Equals(Extensions.FAV)) {
 							return;
 						}
 						var favChannel = AllChannels[lastTabName].Find(p => p.Name == channelName);
@@ -252,7 +252,7 @@ namespace Gestures.Views {
 						AllChannels[lastTabName].Remove(favChannel);
 
 						var normalChannel = AllChannels[favChannel.TabName].Find(p => p.Name == channelName);
-						var favChannels = AllChannels["FAVORITE"];
+						var favChannels = AllChannels[Extensions.FAV];
 						if (normalChannel.IsFavorite) {
 							normalChannel.IsFavorite = false;
 							(lastFocusedItemGrid.Children[2] as Image).Source = null;
@@ -260,7 +260,7 @@ namespace Gestures.Views {
 							normalChannel.IsFavorite = true;
 							ChannelModel newChannel = new ChannelModel {
 								Name = channelName,
-								Title = "FAVORITE",
+								Title = Extensions.FAV,
 								Link = lastFocusedItemGrid.ClassId,
 								TabName = favChannel.TabName,
 								IsFavorite = true
@@ -269,27 +269,27 @@ namespace Gestures.Views {
 							(lastFocusedItemGrid.Children[2] as Image).Source = favImage;
 						}
 						string json = JsonConvert.SerializeObject(favChannels);
-						AllChannels["FAVORITE"] = favChannels;
+						AllChannels[Extensions.FAV] = favChannels;
 						logWrite("json data : " + json);
 						// Favourites are stored per link list, so list index 0 and list index 1
 						// use separate files.
-						WriteFile("FAVORITE" + linkListIndex, json);
+						WriteFile(Extensions.FAV + linkListIndex, json);
 					} else {
 
 						// In the other tabs the flag on the channel is flipped, and a FAVORITE
 						// copy is added or removed to match.
 						var channel = AllChannels[lastTabName].Find(p => p.Name == channelName);
-						var favChannels = AllChannels["FAVORITE"];
+						var favChannels = AllChannels[Extensions.FAV];
 						if (channel.IsFavorite) {
 							channel.IsFavorite = false;
 							(lastFocusedItemGrid.Children[2] as Image).Source = null;
-							var favChannel = AllChannels["FAVORITE"].Find(p => p.Name == channelName);
+							var favChannel = AllChannels[Extensions.FAV].Find(p => p.Name == channelName);
 							favChannels.Remove(favChannel);
 						}else {
 							channel.IsFavorite = true;
 							ChannelModel newChannel = new ChannelModel {
 								Name = channelName,
-								Title = "FAVORITE",
+								Title = Extensions.FAV,
 								Link = lastFocusedItemGrid.ClassId,
 								TabName = channel.TabName,
 								IsFavorite = true
@@ -298,13 +298,13 @@ namespace Gestures.Views {
 							(lastFocusedItemGrid.Children[2] as Image).Source = favImage;
 						}
 						string json = JsonConvert.SerializeObject(favChannels);
-						AllChannels["FAVORITE"] = favChannels;
+						AllChannels[Extensions.FAV] = favChannels;
 						logWrite("json data : " + json);
-						WriteFile("FAVORITE" + linkListIndex, json);
+						WriteFile(Extensions.FAV + linkListIndex, json);
 					}
 					// Re-tapping the current category rebuilds the FAVORITE tab so a removed entry
 					// disappears.
-					if ("FAVORITE".Equals(lastTabName)) {
+					if (Extensions.FAV.Equals(lastTabName)) {
 						Category_Tapped(topBar.Children[titleIndex] as Grid, new EventArgs());
 					}
 					HideSearchBar();

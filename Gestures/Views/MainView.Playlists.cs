@@ -26,7 +26,7 @@ namespace Gestures.Views
 
                 // When the first entry is the failure marker, nothing is loaded and channel data
                 // keeps its previous contents; only the search bar is hidden.
-                if (links.FirstOrDefault() != "Connection Failure")
+                if (links.FirstOrDefault() != Extensions.ERR_MSG)
                 {
                     if (licenceDate >= DateTime.Now)
                     {
@@ -46,7 +46,7 @@ namespace Gestures.Views
 
                         // An empty body, the demo address itself or the failure marker all fall
                         // back to the demo channels, so the page never stays without content.
-                        if (Link == string.Empty || Link == "http://tvlists.example/demo.m3u" || Link == "Connection Failure")
+                        if (Link == string.Empty || Link == "http://tvlists.example/demo.m3u" || Link == Extensions.ERR_MSG)
                         {
 
 
@@ -190,7 +190,7 @@ namespace Gestures.Views
         private List<Gestures.Models.ChannelModel> getFavoriteFile()
         {
             // The file name carries the list index, so each playlist keeps its own favourites.
-            var all_favorite_file = ReadFile("FAVORITE" + linkListIndex);
+            var all_favorite_file = ReadFile(Extensions.FAV + linkListIndex);
             try
             {
                 if (!string.IsNullOrEmpty(all_favorite_file))
@@ -217,7 +217,7 @@ namespace Gestures.Views
         private void getLockFile()
         {
             // Lock data is kept per list index, like favourites.
-            var all_lock_file = ReadFile("LOCKED" + linkListIndex);
+            var all_lock_file = ReadFile(Extensions.LOCK + linkListIndex);
             try
             {
                 if (!string.IsNullOrEmpty(all_lock_file))
@@ -430,7 +430,7 @@ namespace Gestures.Views
                 getPinFile();
 
 
-                if (Link == string.Empty || Link == "http://tvlists.example/demo.m3u" || Link == "Connection Failure")
+                if (Link == string.Empty || Link == "http://tvlists.example/demo.m3u" || Link == Extensions.ERR_MSG)
                 {
                     Link = HttpClientHelper.Get("http://tvlists.example/demo.m3u");
                     channelModels = Extensions.ToChannelsDemo(Link);

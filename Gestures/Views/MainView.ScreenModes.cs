@@ -436,7 +436,7 @@ namespace Gestures.Views
                         {
                             accept = true;
                             pinNetiptv = pinNummer.Text;
-                            WriteFile("NETIPTVPIN", pinNummer.Text);
+                            WriteFile(Extensions.PIN, pinNummer.Text);
                         }
                         else
                         {
@@ -468,7 +468,7 @@ namespace Gestures.Views
                             logWrite("json data : " + json);
                             // The key includes linkListIndex, so each list keeps its own set of
                             // locked tabs.
-                            WriteFile("LOCKED" + linkListIndex, json);
+                            WriteFile(Extensions.LOCK + linkListIndex, json);
                             KeyListener_RightPressed(null, null);
                         }
                         else

@@ -301,7 +301,7 @@ namespace Gestures.Views
         {
             try
             {
-                WriteFile("MACAPP", macAppData);
+                WriteFile(Extensions.MAC_APP, macAppData);
             }
             catch (Exception exc)
             {
@@ -315,7 +315,7 @@ namespace Gestures.Views
             {
                 // WriteLine adds a line break, so it is removed and trimmed here to compare equal
                 // to a raw address. A failed read gives "".
-                return ReadFile("MACAPP").Replace('\n', ' ').Trim();
+                return ReadFile(Extensions.MAC_APP).Replace('\n', ' ').Trim();
             }
             catch (Exception exc)
             {
