@@ -16,7 +16,6 @@ using LibVLCSharp.Forms.Shared;
 using LibVLCSharp.Shared;
 using Gestures.Enums;
 using Gestures.KeyPress;
-using Convert = System.Convert;
 
 namespace Gestures.Droid
 {
@@ -220,10 +219,9 @@ namespace Gestures.Droid
                 BaseKeyPress.keyPressed.Invoke(KeyList.ChannelDown, e.DisplayLabel);
             }
 
-            // DisplayLabel is a char, so Convert.ToInt32 yields its character code and the
-            // comparison is against the character '0', not the number zero. The 0 key sends
-            // Zero and every other digit sends Numbers, with the label carrying which digit it was.
-            if(Char.IsDigit(e.DisplayLabel) && Convert.ToInt32(e.DisplayLabel) == '0' && e.Action == KeyEventActions.Down)
+            // The 0 key sends Zero and every other digit sends Numbers, with the label carrying
+            // which digit it was.
+            if(Char.IsDigit(e.DisplayLabel) && e.DisplayLabel == '0' && e.Action == KeyEventActions.Down)
             {
                 //Numbers
                 BaseKeyPress.keyPressed.Invoke(KeyList.Zero, e.DisplayLabel);

@@ -64,7 +64,7 @@ namespace Gestures
                 {
                     // This skips the leading chunk that holds the EXTM3U header, and any chunk
                     // that mentions EXTM3U.
-                    if (string.IsNullOrEmpty(line) || line.Equals(M3U_TEXT) || line.ToString().IndexOf(M3U_TEXT2) > -1)
+                    if (string.IsNullOrEmpty(line) || line.Equals(M3U_TEXT) || line.IndexOf(M3U_TEXT2) > -1)
                         continue;
                     ChannelModel channelModel = new ChannelModel();
                     // The match runs from the first comma to the end of the line (".*" stops
@@ -200,7 +200,7 @@ namespace Gestures
             models = addFavorite("DEMO");
             foreach (var line in lines.AsParallel())
             {
-                if (string.IsNullOrEmpty(line) || line.Equals(M3U_TEXT) || line.Equals("#EXTM3U\n") || line.ToString().IndexOf(M3U_TEXT2) > -1)
+                if (string.IsNullOrEmpty(line) || line.Equals(M3U_TEXT) || line.Equals("#EXTM3U\n") || line.IndexOf(M3U_TEXT2) > -1)
                     continue;
                 ChannelModel channelModel = new ChannelModel();
                 var tuple = DemoGetCategoryChannelLink(line);
@@ -232,7 +232,7 @@ namespace Gestures
             {
                 try
                 {
-                    if (string.IsNullOrEmpty(line) || line.Equals(M3U_TEXT)||line.Equals("#EXTM3U\n") || line.ToString().IndexOf(M3U_TEXT2) > -1)
+                    if (string.IsNullOrEmpty(line) || line.Equals(M3U_TEXT)||line.Equals("#EXTM3U\n") || line.IndexOf(M3U_TEXT2) > -1)
                         continue;
                     ChannelModel channelModel = new ChannelModel();
                     var tuple = NormalGetCategoryChannelLink(line);
@@ -273,7 +273,7 @@ namespace Gestures
             {
                 try
                 {
-                    if (string.IsNullOrEmpty(line) || line.Equals("#EXTM3U\n") || line.Equals(M3U_TEXT) || line.ToString().IndexOf(M3U_TEXT2) > -1)
+                    if (string.IsNullOrEmpty(line) || line.Equals("#EXTM3U\n") || line.Equals(M3U_TEXT) || line.IndexOf(M3U_TEXT2) > -1)
                         continue;
                     ChannelModel channelModel = new ChannelModel();
                     var matchLine = Regex.Match(line, "tvg\\-name=\"[^\"]*\"");

@@ -24,9 +24,7 @@ namespace Gestures.EntryCustom
       // by several characters leaves it too long; a null Text throws here.
       if (entry.Text.Length > MaxLength)
       {
-        string entryText = entry.Text;
-        entryText = entryText.Remove(entryText.Length - 1); // remove last char
-        entry.Text = entryText;
+        entry.Text = entry.Text.Remove(entry.Text.Length - 1); // remove last char
       }
 
       // A MinLength of zero or less turns off the red and green colouring.
@@ -34,11 +32,11 @@ namespace Gestures.EntryCustom
       {
         if (entry.Text.Length < MinLength)
         {
-          ((Entry)sender).TextColor = Color.Red;
+          entry.TextColor = Color.Red;
         }
         else
         {
-          ((Entry)sender).TextColor = Color.Green;
+          entry.TextColor = Color.Green;
         }
 
       }

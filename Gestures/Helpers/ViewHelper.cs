@@ -5,11 +5,10 @@ namespace Gestures.Helpers
     public class ViewHelper
     {
         /// <summary>
-        /// Casts the main page to VisualElement, so this throws if there is no main page yet; the
-        /// value is in device-independent units.
+        /// Throws if there is no main page yet; the value is in device-independent units.
         /// </summary>
-        public static double Width => (Application.Current.MainPage as VisualElement).Width;
-        public static double Height => (Application.Current.MainPage as VisualElement).Height;
+        public static double Width => Application.Current.MainPage.Width;
+        public static double Height => Application.Current.MainPage.Height;
         /// <summary>
         /// Rectangles here are proportional AbsoluteLayout bounds: x, y, width and height each run
         /// from 0 to 1 of the parent.

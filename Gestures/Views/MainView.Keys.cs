@@ -39,12 +39,12 @@ namespace Gestures.Views {
 
 				// This wraps to tabChannels.Count - 1, so it relies on every row having a child in
 				// channels, which createAllChannelButton has just ensured.
-				itemList.ScrollToAsync(channels.Children[gridIndex] as Grid, ScrollToPosition.Start, false);
+				itemList.ScrollToAsync(channels.Children[gridIndex], ScrollToPosition.Start, false);
 				chGrid = channels.Children[gridIndex] as Grid;
 				Ch_Tapped(chGrid, null);
 				ItemList_Scrolled(null, null);
 			} else {
-				itemList.ScrollToAsync(channels.Children[gridIndex - 1] as Grid, ScrollToPosition.Start, false);
+				itemList.ScrollToAsync(channels.Children[gridIndex - 1], ScrollToPosition.Start, false);
 				// Pre-decrement keeps gridIndex in step with the row that was scrolled to on the
 				// line above.
 				chGrid = channels.Children[--gridIndex] as Grid;
@@ -89,7 +89,7 @@ namespace Gestures.Views {
 						}
 
 						gridIndex -= ChannelCount;
-						itemList.ScrollToAsync(channels.Children[gridIndex] as Grid, ScrollToPosition.Start, false);
+						itemList.ScrollToAsync(channels.Children[gridIndex], ScrollToPosition.Start, false);
 						Ch_Tapped(channels.Children[gridIndex], null);
 					}
 				}
@@ -115,7 +115,7 @@ namespace Gestures.Views {
 						} else {
 							gridIndex += ChannelCount;
 						}
-						itemList.ScrollToAsync(channels.Children.ElementAt(gridIndex) as Grid, ScrollToPosition.Start, false);
+						itemList.ScrollToAsync(channels.Children.ElementAt(gridIndex), ScrollToPosition.Start, false);
 						Ch_Tapped(channels.Children.ElementAt(gridIndex), null);
 					}
 				}				
@@ -305,7 +305,7 @@ namespace Gestures.Views {
 					// Re-tapping the current category rebuilds the FAVORITE tab so a removed entry
 					// disappears.
 					if (Extensions.FAV.Equals(lastTabName)) {
-						Category_Tapped(topBar.Children[titleIndex] as Grid, new EventArgs());
+						Category_Tapped(topBar.Children[titleIndex], new EventArgs());
 					}
 					HideSearchBar();
 				}
@@ -419,8 +419,7 @@ namespace Gestures.Views {
 			lblInfo.FadeTo(0, 30000, Easing.SpringIn);
 		}
 		void KeyListener_GrayVersion_VPressed(object sender, EventArgs e) {
-			string txt = "2.4.0";
-			lblInfo.Text = txt;
+			lblInfo.Text = "2.4.0";
 			LblInfoFadeOut();
 			HideSearchBar();
 		}
@@ -430,8 +429,7 @@ namespace Gestures.Views {
 				// The key's digit is compared with the number of links. For example, key '3' with
 				// three links is accepted and selects linkListIndex 2.
 				if (links.Length >= char.GetNumericValue((e as KeypPressedEventArgs).key)) {
-					int selectedIndex = (int)char.GetNumericValue((e as KeypPressedEventArgs).key);
-					linkListIndex = selectedIndex - 1;
+					linkListIndex = (int)char.GetNumericValue((e as KeypPressedEventArgs).key) - 1;
 					reloadImage.IsVisible = true;
 					Task.Run(() => {
 						GetLink();
@@ -627,7 +625,7 @@ namespace Gestures.Views {
 
 		void SliderVolume_ValueChanged(object sender, ValueChangedEventArgs e) {
 			try {
-				GeneralHelper.SetVolume((float)(e as ValueChangedEventArgs).NewValue);
+				GeneralHelper.SetVolume((float)e.NewValue);
 			}catch(Exception ex) {
 				ExceptionHandler(ex);
 			}
@@ -635,7 +633,7 @@ namespace Gestures.Views {
 
 		void SliderTone_ValueChanged(object sender, ValueChangedEventArgs e) {
 			try {
-				GeneralHelper.SetBrightness((float)(e as ValueChangedEventArgs).NewValue);
+				GeneralHelper.SetBrightness((float)e.NewValue);
 			} catch (Exception ex) {
 				ExceptionHandler(ex);
 			}

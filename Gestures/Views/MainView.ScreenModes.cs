@@ -537,7 +537,7 @@ namespace Gestures.Views
 
             if (channels.Children.Any())
             {
-                itemList.ScrollToAsync(channels.Children.First() as Grid, ScrollToPosition.MakeVisible,
+                itemList.ScrollToAsync(channels.Children.First(), ScrollToPosition.MakeVisible,
                     false);
             }
         }
