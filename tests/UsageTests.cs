@@ -4,11 +4,11 @@ using Xunit;
 namespace Gestures.Tests
 {
     /// <summary>
-    /// One short test a job: MainActivity on the stand-in device, with the stand-in servers,
-    /// driven by the device's input and read from its screen and the app's files.
+    /// What a user does, each in one short test: MainActivity on the stand-in device, with the
+    /// stand-in servers, driven by the device's input and read from its screen and the app's files.
     /// </summary>
     [Collection("device")]
-    public class JobTests
+    public class UsageTests
     {
         const string Tabs = "FAVORITE  Series  Sport  Live  Movie  Radio";
         const string Videos = "http://videos.example/video/";
