@@ -21,7 +21,7 @@ namespace Gestures.Tests
             {
                 string name = ev.Name;
                 ev.AddEventHandler(listener, new EventHandler((s, e) =>
-                    raised.Add(e is KeypPressedEventArgs k ? name + ":" + k.key : name)));
+                    raised.Add(e is KeyPressedEventArgs k ? name + ":" + k.key : name)));
             }
             var saved = BaseKeyPress.keyPressed;
             BaseKeyPress.keyPressed = null;

@@ -17,7 +17,7 @@ namespace Gestures.Helpers
         public static Rectangle Fullscreen = new Rectangle(0, 0, 1, 1);
 
 
-        public class LandspaceLayout
+        public class LandscapeLayout
         {
             /// <summary>
             /// Menu spans full width and the top 15 percent; ItemList starts at y 0.33 and takes

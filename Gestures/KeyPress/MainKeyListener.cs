@@ -50,7 +50,7 @@ namespace Gestures.KeyPress
                 case KeyList.Zero: ZeroPressed?.Invoke(this, EventArgs.Empty); break;
                 case KeyList.ChannelUp: ChannelUpPressed?.Invoke(this, EventArgs.Empty); break;
                 case KeyList.ChannelDown: ChannelDownPressed?.Invoke(this, EventArgs.Empty); break;
-                case KeyList.Numbers: NumPressed?.Invoke(this, new KeypPressedEventArgs { key = key }); break;
+                case KeyList.Numbers: NumPressed?.Invoke(this, new KeyPressedEventArgs { key = key }); break;
                 case KeyList.DpadLongPress: DpadLongPressed?.Invoke(this, EventArgs.Empty); break;
             }
         }

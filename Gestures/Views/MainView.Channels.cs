@@ -178,7 +178,7 @@ namespace Gestures.Views
         {
             try
             {
-                if (!SearcBarIsHidden)
+                if (!SearchBarIsHidden)
                 {
                     HideSearchBar();
                 }
@@ -202,7 +202,7 @@ namespace Gestures.Views
             {
                 if (titleIndex == 0)
                 {
-                    ShowSearcBar();
+                    ShowSearchBar();
                 }
                 else
                 {

@@ -147,8 +147,8 @@ namespace Gestures.Views {
 				}
 				// The first E on an open search bar launches the search popup. The flag makes the
 				// next E go fullscreen.
-				if (!SearcBarIsHidden) {
-					SearcBar_Tapped(null, null);
+				if (!SearchBarIsHidden) {
+					SearchBar_Tapped(null, null);
 					searchResultPlaying = true;
 					return;
 				}
@@ -428,8 +428,8 @@ namespace Gestures.Views {
 			try {
 				// The key's digit is compared with the number of links. For example, key '3' with
 				// three links is accepted and selects linkListIndex 2.
-				if (links.Length >= char.GetNumericValue((e as KeypPressedEventArgs).key)) {
-					linkListIndex = (int)char.GetNumericValue((e as KeypPressedEventArgs).key) - 1;
+				if (links.Length >= char.GetNumericValue((e as KeyPressedEventArgs).key)) {
+					linkListIndex = (int)char.GetNumericValue((e as KeyPressedEventArgs).key) - 1;
 					reloadImage.IsVisible = true;
 					Task.Run(() => {
 						GetLink();
@@ -504,12 +504,12 @@ namespace Gestures.Views {
 			Label label = sender as Label;
 			// A tab label's ClassId starts with its digit, so a tap goes through the same path as
 			// a number key.
-			KeyListener_NumPressed(sender, new KeypPressedEventArgs { key = label.ClassId[0] });
+			KeyListener_NumPressed(sender, new KeyPressedEventArgs { key = label.ClassId[0] });
 		}
 
-		void SearcBar_Tapped (object sender, EventArgs e) {
+		void SearchBar_Tapped (object sender, EventArgs e) {
 			try {
-				ShowSearcBar();
+				ShowSearchBar();
 				searchView = new SearchView(channelModels);
 				// The key buttons stay unbound while the popup is open. Its Disappearing handler
 				// re-runs OnAppearing.
@@ -524,23 +524,23 @@ namespace Gestures.Views {
 				ExceptionHandler(err);
 			}
 		}
-		public void ShowSearcBar () {
-			if (!SearcBarIsHidden) {
+		public void ShowSearchBar () {
+			if (!SearchBarIsHidden) {
 				return;
 			}
-			// Showing doubles the width and hiding halves it. The SearcBarIsHidden guard keeps the
+			// Showing doubles the width and hiding halves it. The SearchBarIsHidden guard keeps the
 			// two paired so the width does not drift.
 			searchBar.LayoutTo(new Rectangle(0, 0, searchBar.Width * 2, searchBar.Bounds.Height), 100, Easing.Linear);
 			searchBar.Opacity = 1;
-			SearcBarIsHidden = false;
+			SearchBarIsHidden = false;
 		}
 		public void HideSearchBar () {
-			if (SearcBarIsHidden) {
+			if (SearchBarIsHidden) {
 				return;
 			}
 			searchBar.Opacity = 0.9;
 			searchBar.LayoutTo(new Rectangle(0, 0, searchBar.Width / 2, searchBar.Bounds.Height), 100, Easing.Linear);
-			SearcBarIsHidden = true;
+			SearchBarIsHidden = true;
 		}
 		/// <summary>
 		/// Any failure while sending the report is swallowed, so reporting never throws back into

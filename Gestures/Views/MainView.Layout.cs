@@ -30,7 +30,7 @@ namespace Gestures.Views
         BoxView videoViewTabG;
         Label lblNotification;
         StackLayout stackAllList;
-        ImageButton landspaceImage;
+        ImageButton landscapeImage;
         FFImageLoading.Forms.CachedImage cachedGifFit;
         FFImageLoading.Forms.CachedImage cachedGifCenter;
         Grid chNameAndDate;
@@ -44,7 +44,7 @@ namespace Gestures.Views
         ImageButton playPause;
         Button yellowVp;
         Slider vpDuration;
-        Label lblNotificationFllScreen;
+        Label lblNotificationFullScreen;
         Label lblInfo;
         Grid lblFncLongPress;
         Grid lblPinScreen;
@@ -234,7 +234,7 @@ namespace Gestures.Views
                 Opacity = 0.9
             };
             SetBounds(searchBar, new Rectangle(0, 0, 0.03, 0.15), AbsoluteLayoutFlags.All);
-            searchBar.GestureRecognizers.Add(CreateTap(SearcBar_Tapped));
+            searchBar.GestureRecognizers.Add(CreateTap(SearchBar_Tapped));
             imgSearch = new Image
             {
                 Margin = new Thickness(5, 15, 5, 15),
@@ -285,7 +285,7 @@ namespace Gestures.Views
             SetBounds(stackAllList, new Rectangle(0.99, 0.86, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize), AbsoluteLayoutFlags.PositionProportional);
             root.Children.Add(stackAllList);
 
-            landspaceImage = new ImageButton
+            landscapeImage = new ImageButton
             {
                 VerticalOptions = LayoutOptions.Start,
                 BackgroundColor = Color.Transparent,
@@ -298,8 +298,8 @@ namespace Gestures.Views
                 Source = "logo.png",
                 Aspect = Aspect.AspectFit
             };
-            SetBounds(landspaceImage, new Rectangle(1, 1, 0.5, 0.35), AbsoluteLayoutFlags.All);
-            root.Children.Add(landspaceImage);
+            SetBounds(landscapeImage, new Rectangle(1, 1, 0.5, 0.35), AbsoluteLayoutFlags.All);
+            root.Children.Add(landscapeImage);
 
             cachedGifFit = new FFImageLoading.Forms.CachedImage
             {
@@ -454,7 +454,7 @@ namespace Gestures.Views
             vpController.Children.Add(vpDuration);
             root.Children.Add(vpController);
 
-            lblNotificationFllScreen = new Label
+            lblNotificationFullScreen = new Label
             {
                 Opacity = 0,
                 BackgroundColor = Color.Black,
@@ -464,8 +464,8 @@ namespace Gestures.Views
                 InputTransparent = true,
                 TextColor = Color.White
             };
-            SetBounds(lblNotificationFllScreen, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize), AbsoluteLayoutFlags.PositionProportional);
-            root.Children.Add(lblNotificationFllScreen);
+            SetBounds(lblNotificationFullScreen, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize), AbsoluteLayoutFlags.PositionProportional);
+            root.Children.Add(lblNotificationFullScreen);
 
             lblInfo = new Label
             {
@@ -693,7 +693,7 @@ namespace Gestures.Views
             }
             if (e.PropertyName == "SubTitle" || e.PropertyName == "Language")
             {
-                lblNotificationFllScreen.Text = ViewModel.SubTitle + "\n" + ViewModel.Language;
+                lblNotificationFullScreen.Text = ViewModel.SubTitle + "\n" + ViewModel.Language;
             }
 
         }
@@ -889,7 +889,7 @@ namespace Gestures.Views
             vpDuration.Value = videoView.MediaPlayer.Time;
         }
         //MENU
-        private void SearcBar_Tapped(object sender, EventArgs e)
+        private void SearchBar_Tapped(object sender, EventArgs e)
         {
             ViewModel.GetSymelorChannelList.Execute(null);
         }
@@ -917,7 +917,7 @@ namespace Gestures.Views
                     videoView.ScaleTo(2, 500);
                     // The -360 offset is a fixed pixel value tied to the layout at 2x scale.
                     videoView.TranslateTo(0, -360, 500);
-                    landspaceImage.IsVisible = false;
+                    landscapeImage.IsVisible = false;
 
                 }
                 else
@@ -925,7 +925,7 @@ namespace Gestures.Views
                     DataState.ShowStatusBarAsync(true);
                     videoView.ScaleTo(1, 500);
                     videoView.TranslateTo(0, 0, 500);
-                    landspaceImage.IsVisible = true;
+                    landscapeImage.IsVisible = true;
                 }
                 // The flag flips only after the animations have been started. A second double tap
                 // during the 500 ms animation reverses them.

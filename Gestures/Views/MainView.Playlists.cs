@@ -138,7 +138,7 @@ namespace Gestures.Views
                 }
 
 
-                SearcBarIsHidden = true;
+                SearchBarIsHidden = true;
 
 
             }

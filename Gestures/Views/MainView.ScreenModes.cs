@@ -76,23 +76,23 @@ namespace Gestures.Views
         /// Applies the landscape layout. Fullscreen fills the screen and fades the overlays, and
         /// windowed shows the menu, list and search bar.
         /// </summary>
-        private void LanspaceMode()
+        private void LandscapeMode()
         {
             // Each bound is written only when it differs, so repeated layout passes leave
             // unchanged views alone.
-            if (AbsoluteLayout.GetLayoutBounds(menu) != ViewHelper.LandspaceLayout.Menu)
+            if (AbsoluteLayout.GetLayoutBounds(menu) != ViewHelper.LandscapeLayout.Menu)
             {
-                AbsoluteLayout.SetLayoutBounds(menu, ViewHelper.LandspaceLayout.Menu);
+                AbsoluteLayout.SetLayoutBounds(menu, ViewHelper.LandscapeLayout.Menu);
             }
 
-            if (AbsoluteLayout.GetLayoutBounds(itemList) != ViewHelper.LandspaceLayout.ItemList)
+            if (AbsoluteLayout.GetLayoutBounds(itemList) != ViewHelper.LandscapeLayout.ItemList)
             {
-                AbsoluteLayout.SetLayoutBounds(itemList, ViewHelper.LandspaceLayout.ItemList);
+                AbsoluteLayout.SetLayoutBounds(itemList, ViewHelper.LandscapeLayout.ItemList);
             }
 
-            if (AbsoluteLayout.GetLayoutBounds(searchBar) != ViewHelper.LandspaceLayout.Search)
+            if (AbsoluteLayout.GetLayoutBounds(searchBar) != ViewHelper.LandscapeLayout.Search)
             {
-                AbsoluteLayout.SetLayoutBounds(searchBar, ViewHelper.LandspaceLayout.Search);
+                AbsoluteLayout.SetLayoutBounds(searchBar, ViewHelper.LandscapeLayout.Search);
             }
 
             if (IsFullscreenOn)
@@ -116,11 +116,11 @@ namespace Gestures.Views
                 }
 
                 // First() throws if chNameAndDate has no children.
-                AbsoluteLayout.SetLayoutBounds(chNameAndDate.Children.First(), ViewHelper.LandspaceLayout.NameDate);
+                AbsoluteLayout.SetLayoutBounds(chNameAndDate.Children.First(), ViewHelper.LandscapeLayout.NameDate);
 
-                if (landspaceImage.IsVisible)
+                if (landscapeImage.IsVisible)
                 {
-                    landspaceImage.IsVisible = false;
+                    landscapeImage.IsVisible = false;
                 }
 
                 if (lblNotification.IsVisible)
@@ -129,9 +129,9 @@ namespace Gestures.Views
                 }
 
 
-                if (!lblNotificationFllScreen.IsVisible)
+                if (!lblNotificationFullScreen.IsVisible)
                 {
-                    lblNotificationFllScreen.IsVisible = true;
+                    lblNotificationFullScreen.IsVisible = true;
                 }
 
 
@@ -186,24 +186,24 @@ namespace Gestures.Views
                 videoView.Margin =
                     vpController.Margin = new Thickness(7, 7, 7, 0);
 
-                if (AbsoluteLayout.GetLayoutBounds(videoView) != ViewHelper.LandspaceLayout.Video)
+                if (AbsoluteLayout.GetLayoutBounds(videoView) != ViewHelper.LandscapeLayout.Video)
                 {
-                    AbsoluteLayout.SetLayoutBounds(videoView, ViewHelper.LandspaceLayout.Video);
+                    AbsoluteLayout.SetLayoutBounds(videoView, ViewHelper.LandscapeLayout.Video);
                 }
 
-                if (AbsoluteLayout.GetLayoutBounds(videoViewTabG) != ViewHelper.LandspaceLayout.Video)
+                if (AbsoluteLayout.GetLayoutBounds(videoViewTabG) != ViewHelper.LandscapeLayout.Video)
                 {
-                    AbsoluteLayout.SetLayoutBounds(videoViewTabG, ViewHelper.LandspaceLayout.Video);
+                    AbsoluteLayout.SetLayoutBounds(videoViewTabG, ViewHelper.LandscapeLayout.Video);
                 }
 
-                if (AbsoluteLayout.GetLayoutBounds(vpController) != ViewHelper.LandspaceLayout.PlayerController)
+                if (AbsoluteLayout.GetLayoutBounds(vpController) != ViewHelper.LandscapeLayout.PlayerController)
                 {
-                    AbsoluteLayout.SetLayoutBounds(vpController, ViewHelper.LandspaceLayout.PlayerController);
+                    AbsoluteLayout.SetLayoutBounds(vpController, ViewHelper.LandscapeLayout.PlayerController);
                 }
 
-                landspaceImage.IsVisible = true;
+                landscapeImage.IsVisible = true;
                 lblNotification.IsVisible = true;
-                lblNotificationFllScreen.IsVisible = false;
+                lblNotificationFullScreen.IsVisible = false;
                 cachedGifCenter.Opacity = 0;
 
                 lblFncs.Opacity = 1;
@@ -222,8 +222,8 @@ namespace Gestures.Views
 
             videoView.IsVisible = true;
             videoViewTabG.IsVisible = true;
-            // IsLandspace is set in both the windowed and the fullscreen case.
-            IsLandspace = true;
+            // IsLandscape is set in both the windowed and the fullscreen case.
+            IsLandscape = true;
         }
 
         private void SetDate()
@@ -345,10 +345,10 @@ namespace Gestures.Views
                 }
             }
 
-            landspaceImage.IsVisible = false;
-            IsLandspace = false;
+            landscapeImage.IsVisible = false;
+            IsLandscape = false;
             lblNotification.IsVisible = false;
-            lblNotificationFllScreen.IsVisible = true;
+            lblNotificationFullScreen.IsVisible = true;
             menu.Orientation = ScrollOrientation.Horizontal;
             lblFncs.Opacity = 0;
             lblFncs.InputTransparent = true;

@@ -46,7 +46,7 @@ namespace Gestures.Views
 
         private bool searchResultPlaying = false;
 
-        public bool SearcBarIsHidden { get; set; } = false;
+        public bool SearchBarIsHidden { get; set; } = false;
 
         public bool IsLongPress { get; set; } = false;
 
@@ -112,7 +112,7 @@ namespace Gestures.Views
 
         public static DevicePlatform DevicePlatform;
 
-        public bool IsLandspace { get; set; } = false;
+        public bool IsLandscape { get; set; } = false;
 
         public bool IsChannel { get; set; } = false;
 
@@ -482,7 +482,7 @@ namespace Gestures.Views
             // size change.
             if (width > height)
             {
-                LanspaceMode();
+                LandscapeMode();
             }
             else
             {
@@ -648,7 +648,7 @@ namespace Gestures.Views
                     cachedGifCenter.SetIsLoading(true);
                     cachedGifCenter.Opacity = 1;
                 }
-                else if (IsLandspace)
+                else if (IsLandscape)
                 {
                     cachedGifFit.SetIsLoading(true);
                     cachedGifFit.Opacity = 1;

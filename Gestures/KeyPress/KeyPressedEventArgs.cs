@@ -5,7 +5,7 @@ namespace Gestures.KeyPress
     /// <summary>
     /// Carries the digit of a number key.
     /// </summary>
-    public class KeypPressedEventArgs : EventArgs
+    public class KeyPressedEventArgs : EventArgs
     {
         public char key { get; set; }
     }
