@@ -2,6 +2,7 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using LibVLCSharp.Shared;
+using Gestures.Helpers;
 using Gestures.Models;
 #if VIEWMODEL_VARIANT
 using Gestures.ViewModels;
@@ -168,7 +169,7 @@ namespace Gestures.Views
                 VerticalOptions = LayoutOptions.Fill,
                 HorizontalOptions = LayoutOptions.Fill
             };
-            SetBounds(background, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
+            SetBounds(background, ViewHelper.Fullscreen, AbsoluteLayoutFlags.All);
             root.Children.Add(background);
 
             topBar = new StackLayout
@@ -192,7 +193,7 @@ namespace Gestures.Views
                 VerticalOptions = LayoutOptions.Fill,
                 Content = topBar
             };
-            SetBounds(menu, new Rectangle(0, 0, 1, 0.15), AbsoluteLayoutFlags.All);
+            SetBounds(menu, ViewHelper.LandscapeLayout.Menu, AbsoluteLayoutFlags.All);
             root.Children.Add(menu);
 
             channels = new StackLayout
@@ -233,7 +234,7 @@ namespace Gestures.Views
                 BackgroundColor = Color.White,
                 Opacity = 0.9
             };
-            SetBounds(searchBar, new Rectangle(0, 0, 0.03, 0.15), AbsoluteLayoutFlags.All);
+            SetBounds(searchBar, ViewHelper.LandscapeLayout.Search, AbsoluteLayoutFlags.All);
             searchBar.GestureRecognizers.Add(CreateTap(SearchBar_Tapped));
             imgSearch = new Image
             {
@@ -258,7 +259,7 @@ namespace Gestures.Views
             root.Children.Add(videoView);
 
             videoViewTabG = new BoxView { BackgroundColor = Color.Transparent };
-            SetBounds(videoViewTabG, new Rectangle(1, 0.3, 0.5, 0.5), AbsoluteLayoutFlags.All);
+            SetBounds(videoViewTabG, ViewHelper.LandscapeLayout.Video, AbsoluteLayoutFlags.All);
             videoViewTabG.GestureRecognizers.Add(CreateTap(VideoView_Fullscreen_Tapped_2, 2));
             videoViewTabG.GestureRecognizers.Add(CreateTap(VideoView_Tapped_1, 1));
             root.Children.Add(videoViewTabG);
@@ -298,7 +299,7 @@ namespace Gestures.Views
                 Source = "logo.png",
                 Aspect = Aspect.AspectFit
             };
-            SetBounds(landscapeImage, new Rectangle(1, 1, 0.5, 0.35), AbsoluteLayoutFlags.All);
+            SetBounds(landscapeImage, ViewHelper.LandscapeLayout.ImageBelowVideo, AbsoluteLayoutFlags.All);
             root.Children.Add(landscapeImage);
 
             cachedGifFit = new FFImageLoading.Forms.CachedImage
@@ -311,7 +312,7 @@ namespace Gestures.Views
                 HorizontalOptions = LayoutOptions.Center,
                 Source = LoaderGif()
             };
-            SetBounds(cachedGifFit, new Rectangle(1, 0.3, 0.5, 0.5), AbsoluteLayoutFlags.All);
+            SetBounds(cachedGifFit, ViewHelper.LandscapeLayout.LoadingGif, AbsoluteLayoutFlags.All);
             root.Children.Add(cachedGifFit);
 
             cachedGifCenter = new FFImageLoading.Forms.CachedImage
@@ -390,7 +391,7 @@ namespace Gestures.Views
                 BackgroundColor = Color.Black,
                 VerticalOptions = LayoutOptions.End
             };
-            SetBounds(vpController, new Rectangle(1, 0.6, 0.5, 0.125), AbsoluteLayoutFlags.All);
+            SetBounds(vpController, ViewHelper.LandscapeLayout.PlayerController, AbsoluteLayoutFlags.All);
             vpController.RowDefinitions.Add(new RowDefinition { Height = new GridLength(4, GridUnitType.Star) });
             vpController.RowDefinitions.Add(new RowDefinition { Height = new GridLength(4, GridUnitType.Star) });
             vpController.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
