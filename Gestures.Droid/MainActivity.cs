@@ -221,7 +221,7 @@ namespace Gestures.Droid
 
             // The 0 key sends Zero and every other digit sends Numbers, with the label carrying
             // which digit it was.
-            if(Char.IsDigit(e.DisplayLabel) && e.DisplayLabel == '0' && e.Action == KeyEventActions.Down)
+            if(e.DisplayLabel == '0' && e.Action == KeyEventActions.Down)
             {
                 //Numbers
                 BaseKeyPress.keyPressed.Invoke(KeyList.Zero, e.DisplayLabel);
